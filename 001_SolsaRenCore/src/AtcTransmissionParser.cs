@@ -1,0 +1,592 @@
+using System.Text.RegularExpressions;
+
+namespace SolsaRen.Core;
+
+/// <summary>Parst normalisierte ATC-Transkriptionen in strukturierte Anweisungen.</summary>
+public sealed class AtcTransmissionParser
+{
+  private const RegexOptions _regexOptions = RegexOptions.IgnoreCase | RegexOptions.Compiled;
+
+  // ── NATO alphabet ───────────────────────────────────────────────────────────
+
+  /// <summary>
+  /// Alternation of all NATO phonetic alphabet words.
+  /// </summary>
+  private const string _natPat =
+    "alpha|bravo|charlie|delta|echo|foxtrot|golf|hotel|india|juliet{1,2}|kilo|lima|mike|" +
+    "november|oscar|papa|quebec|romeo|sierra|tango|uniform|victor|whiskey|x-?ray|yankee|zulu";
+
+  /// <summary>
+  /// A callsign word: any NATO phonetic, optionally followed by up to two digits (e.g. "delta 23").
+  /// </summary>
+  private const string _callsignWord = "(?:" + _natPat + ")\\s*\\d{0,2}";
+
+  /// <summary>
+  /// Pattern supporting 1 to 6 callsign words, optionally separated by commas or "and"
+  /// (e.g. "tango six five, papa juliet two six, yankee echo five eight five").
+  /// </summary>
+  private const string _callsignOrChain =
+    _callsignWord + "(?:\\s*(?:,|and)?\\s*" + _callsignWord + "){0,5}";
+
+  /// <summary>
+  /// A location: holding point (by runway or by NATO name), runway, stand, gate or apron.
+  /// </summary>
+  private const string _locationPat =
+    "holding\\s+point\\s+runway\\s+\\d{1,2}\\s*(?:left|right|cent(?:er|re))?|" +
+    "holding\\s+point\\s+" + _callsignWord + "|" +
+    "runway\\s+\\d{1,2}\\s*(?:left|right|cent(?:er|re))?|" +
+    "(?:stand|gate|apron)\\s+\\w+(?:\\s+\\d{1,3})?";
+
+  // ── Location patterns ───────────────────────────────────────────────────────
+
+  /// <summary>
+  /// All individually compiled regexes start here.
+  /// Every pattern is compiled (with RegexOptions.Compiled) once and cached
+  /// for the lifetime of the application — no per-Parse() allocation overhead.
+  /// </summary>
+  private static readonly Regex _callsignRe = new(
+    _callsignOrChain,
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  /// <summary>
+  /// Regex instances are safe to share across threads, so these static patterns can serve
+  /// concurrent Parse calls.
+  /// </summary>
+  private static readonly Regex _climbRe = new(
+    @"\b(?:climb|maintain|continue\s+climb(?:ing)?)\s+(?:flight\s+level\s+|fl\s+|level\s+)?(\d{3})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _descendRe = new(
+    @"\bdescend\s+(?:flight\s+level\s+|fl\s+|level\s+)?(\d{3})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _maintainRe = new(
+    @"\bmaintain\s+(?:flight\s+level\s+|fl\s+|level\s+)?(\d{3})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _headingRe = new(
+    @"\b(turn\s+(left|right)\s+)?heading\s+(\d{3})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _turnRe = new(
+    @"\bturn\s+(left|right)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _speedRe = new(
+    @"\b(?:maintain|reduce|increase|decrease(?:\s+to)?)\s+(?:speed\s+)?(\d{3})(?:\s+knots)?\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _squawkRe = new(
+    @"\bsquawk\s+(\d{4})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _qnhRe = new(
+    @"\bqnh\s+(\d{3,4})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  /// <summary>
+  /// This pattern needs the trailing "inhg". The plain QNH pattern below matches 3 or 4 digits with
+  /// or without it.
+  /// </summary>
+  private static readonly Regex _qnhInhgRe = new(
+    @"\bqnh\s+(\d{4})\s+inhg\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _frequencyRe = new(
+    @"\b(contact|monitor)\s+(\w+(?:\s+\w+)?)\s+(?:on\s+)?(?:the\s+)?(\d{3}[.,]\d{1,3})\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _pushbackRe = new(
+    @"\bpush\s*back\s+(\w+(?:\s+\w+)?)\s+(?:may|clear|cleared|pushback(?:\s+is)?)",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  /// <summary>
+  /// The lazy "r" group stops before "runway" when no number follows, before "holding point",
+  /// before a "via" that does not lead into a runway or taxiway, or at a comma or the end.
+  /// </summary>
+  private static readonly Regex _taxiRe = new(
+    @"\btaxi\s+(?:via\s+(?<r>[^,]+?)(?=\s+runway(?!\s+\d{1,2})|\s+holding\s+point|\s+via(?!\s+\w+\s+(?:runway|taxiway))|,|$)\s*,?)?," +
+    @"\s*(?:to\s+)?(?:(?<another>(?:runway|stand|gate|apron|parking|holding\s+point)\s+&\s+(?:runway|stand|gate|apron|parking|holding\s+point)\b.+)|(?<dest>(?:stand|gate|apron|parking|holding\s+point)\b.+|(?!(?:for|to|according|while)\b).+))",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  /// <summary>
+  /// The lookahead and the consuming group use the same alternation, so the target is captured in
+  /// group 1 and also included in the match text.
+  /// </summary>
+  private static readonly Regex _holdShortRe = new(
+    @"(?:hold\s+short|remain(?:\s+(?:here|at|sure))?)\s+(?:of\s+)?" +
+    @"(?=(runway\s+\d+|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+))" +
+    @"(?:runway\s+\d+|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+)",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _crossRe = new(
+    @"\bcross\s+(runway\s+\d+[lrc]?)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _vacateRe = new(
+    @"\b(next|at|after|before|for)\b\s+(runway\s+\d+[lrc]?|" + _callsignWord + @")\s+" +
+    @"turn\s+(left|right)\s+(.+)",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  /// <summary>
+  /// Every lookahead has to succeed at the same position before "runway N" is consumed.
+  /// </summary>
+  private static readonly Regex _lineUpRe = new(
+    @"\b(?:line\s+up(?:\s+and\s+wait)|hold(?:\s+your\s+position))\s+" +
+    @"(?="+ _callsignWord + @"\s+cleared\s+for\s+take\s*off)" +
+    @"(?=(runway\s+\d+)(\s+to\s+(" + _callsignWord + @"|downwind)|\s|,|$|\.))" +
+    @"(runway\s+\d+)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _takeoffClearRe = new(
+    @"\b(?:(line\s+up(?:\s+and\s+wait)\.?(?:\s+and\s+(?:hold|wait)(?:\s+position)?)?|hold\s+your\s+position)\.?\s*)?(?:cleared\s+for\s+take\s*off|takeoff\s+clearance)\b" +
+    @"(?=(runway\s+\d+)(\s+to\s+(" + _callsignWord + @"|downwind)|\s|,|$|\.))" +
+    @"(runway\s+\d+)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _landingClearRe = new(
+    @"\b(cleared\s+to\s+land(?:\s+runway)?|cleared\s+to\s+land\s+runway\s+)\s+" +
+    @"(?=(runway\s+\d+)(\s+to\s+(" + _callsignWord + @"|downwind)|\s|,|$|\.))" +
+    @"(runway\s+\d+)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  /// <summary>
+  /// The runway part matches only when the number ends in l, r or c.
+  /// </summary>
+  private static readonly Regex _approachRe = new(
+    @"\bcleared\s+for\s+the\s+(\w+)\s+approach(?:\s+(?:runway\s+)?(\d+)[lrc]\b)?",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _ifrRe = new(
+    @"\b(you\s+(?:are\s+)?)(cleared|cleared\s+to)" +
+    @"(?=\s+(.+?)(?:\s+,?\s*(maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level)?(?:\s+,\s+|\s+,|,|$))" +
+    @"\s+(.+?)(?=\s+,?\s*(maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level|$)(.*)$",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _directRe = new(
+    @"\bdirect\s+" + _callsignWord + @"\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _resumeRe = new(
+    @"\bresume\s+(your\s+navigation|own\s+navigation)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _goAroundRe = new(
+    @"\bgo\s+around\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _radarContactRe = new(
+    @"\bradar\s+contact\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _standbyRe = new(
+    @"\bstandby\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static readonly Regex _sayAgainRe = new(
+    @"\bsay\s+again\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  // ── Public API ───────────────────────────────────────────────────────────────
+
+  /// <summary>Parst einen Transkript-Text anhand des angegebenen Flugkontexts.</summary>
+  public ParsedTransmission Parse(string transcript, FlightContext context)
+  {
+    // A null transcript is treated as empty here and in every later use, so Parse never passes
+    // null on.
+    string normalized = RadioTextNormalizer.Normalize(transcript ?? string.Empty);
+    CallsignMatch callsignMatch = CallsignMatcher.Match(transcript ?? string.Empty, context);
+
+    // Extraction runs on the vor-normalised, normalised and phrase-corrected text, not on
+    // `normalized` above. Positions therefore index into that corrected text. Ordering by Position
+    // interleaves the per-pattern results into spoken order, and because OrderBy is stable,
+    // instructions at the same position keep their pattern order.
+    List<AtcInstruction> instructions = Extract(AtcPhraseCorrector.Correct(RadioTextNormalizer.Normalize(AtcPhraseCorrector.VorNormalisierung(transcript ?? string.Empty)))).OrderBy(instruction => instruction.Position).ToList();
+
+    return new ParsedTransmission(
+      transcript ?? string.Empty,
+      normalized,
+      callsignMatch.Score,
+      callsignMatch.IsAddressedToUs,
+      instructions);
+  }
+
+  /// <summary>Extrahiert strukturierte ATC-Anweisungen aus einer bereits normalisierten Transkription.</summary>
+  private static IEnumerable<AtcInstruction> Extract(string normalized)
+  {
+    Match callsign = _callsignRe.Match(normalized);
+    // Without a callsign match the clearance callsign stays empty, never null.
+    string transmissionCallsign = callsign.Success ? $"{callsign.Groups["firstword"].Value} {callsign.Groups["suffix"].Value}" : string.Empty;
+
+    // Climb
+    foreach (Match m in _climbRe.Matches(normalized))
+    {
+      yield return Loc(new ClimbInstruction(Subst(m), IsFlightLevel(m)), m);
+    }
+
+    // Descend
+    foreach (Match m in _descendRe.Matches(normalized))
+    {
+      yield return Loc(new DescendInstruction(Subst(m), IsFlightLevel(m)), m);
+    }
+
+    // Maintain altitude
+    foreach (Match m in _maintainRe.Matches(normalized))
+    {
+      yield return Loc(new MaintainAltitudeInstruction(Subst(m), IsFlightLevel(m)), m);
+    }
+
+    // Heading (with optional turn prefix in same match)
+    var headingMatches = _headingRe.Matches(normalized);
+    foreach (Match m in headingMatches)
+    {
+      // Any direction other than "left", including an empty one, maps to Right.
+      TurnDirection direction = m.Groups["direction"].Value.Equals("left", StringComparison.OrdinalIgnoreCase)
+        ? TurnDirection.Left : TurnDirection.Right;
+      yield return Loc(new HeadingInstruction(m.Groups["heading"].Value, direction), m);
+    }
+
+    // Standalone turn (left/right without "heading")
+    foreach (Match m in _turnRe.Matches(normalized))
+    {
+      // Skip if heading pattern already covers this position
+      if (headingMatches.Any(t => m.Index >= t.Index && m.Index < t.Index + t.Length))
+      {
+        continue;
+      }
+
+      // The turn direction is not recorded for a standalone turn.
+      yield return Loc(new HeadingInstruction(m.Groups["heading"].Value, TurnDirection.None), m);
+    }
+
+    // Speed
+    foreach (Match m in _speedRe.Matches(normalized))
+    {
+      // Only "knots", "kt" and "mach" are recognised. Every other unit gives an empty string.
+      string speedUnit = m.Groups["unit"].Value.Trim() switch
+                         {
+                           "knots" or "kt" => "knots",
+                           "mach" => "mach",
+                           _ => string.Empty
+                         };
+      yield return Loc(new SpeedInstruction(m.Groups["speed"].Value, speedUnit), m);
+    }
+
+    // Squawk
+    foreach (Match m in _squawkRe.Matches(normalized))
+    {
+      yield return Loc(new SquawkInstruction(m.Groups["code"].Value), m);
+    }
+
+    // QNH INHG
+    foreach (Match m in _qnhInhgRe.Matches(normalized))
+    {
+      yield return Loc(new QnhInstruction(m.Groups["value"].Value, false), m);
+    }
+
+    // QNH
+    foreach (Match m in _qnhRe.Matches(normalized))
+    {
+      string inhExtract = m.Groups["value"].Value;
+      // The value is split after its second character. For example, "2992" becomes "29.92", and a
+      // three-digit "998" becomes "99.8". Because the group is 3 or 4 digits long, both slices are
+      // always non-empty.
+      yield return Loc(new QnhInstruction(inhExtract[..2] + "." + inhExtract[2..], true), m);
+    }
+
+    // Frequency change (contact / monitor)
+    foreach (Match m in _frequencyRe.Matches(normalized))
+    {
+      bool monitor = m.Groups["verb"].Value.Equals("monitor", StringComparison.OrdinalIgnoreCase);
+      yield return Loc(new FrequencyChangeInstruction(
+        FixSceneryLocations(m.Groups["facility"].Value.Trim()),
+        m.Groups["frequency"].Value,
+        monitor), m);
+    }
+
+    // Pushback
+    foreach (Match m in _pushbackRe.Matches(normalized))
+    {
+      yield return Loc(new PushbackInstruction(m.Groups["name"].Value), m);
+    }
+
+    // Taxi instruction
+    foreach (Match m in _taxiRe.Matches(normalized))
+    {
+      // When no "dest" was captured, the "via" text becomes the destination. "viaPart" falls back
+      // to the same text when "another" is missing, so a single via-only phrase fills both fields.
+      string destPart = !m.Groups["dest"].Success || m.Groups["dest"].Value.Length == 0
+        ? m.Groups["r"].Value.Trim()
+        : m.Groups["dest"].Value.Trim();
+      string viaPart = !m.Groups["another"].Success || m.Groups["another"].Value.Length == 0
+        ? m.Groups["r"].Value.Trim()
+        : m.Groups["another"].Value.Trim();
+
+      // A taxi match that yields neither a destination nor a route produces no instruction.
+      if (destPart.Length == 0 && viaPart.Length == 0)
+      {
+        continue;
+      }
+
+      string viaTaxiways = string.Empty;
+      // A destination starting with "taxiway" is really a route. It moves into viaTaxiways and the
+      // destination is left empty.
+      if (destPart.StartsWith("taxiway", StringComparison.OrdinalIgnoreCase))
+      {
+        viaTaxiways = FixCallsignAlphabet(destPart["taxiway".Length..].Trim());
+        destPart = string.Empty;
+      }
+      else if (destPart.StartsWith("stand", StringComparison.OrdinalIgnoreCase) ||
+               destPart.StartsWith("position", StringComparison.OrdinalIgnoreCase) ||
+               destPart.StartsWith("parking", StringComparison.OrdinalIgnoreCase))
+      {
+        destPart = FixStandName(destPart);
+      }
+      else
+      {
+        destPart = FixCallsignAlphabet(destPart);
+      }
+
+      yield return Loc(new TaxiInstruction(
+        destPart,
+        FixViaPart(viaPart),
+        viaTaxiways), m);
+    }
+
+    // Hold short
+    foreach (Match m in _holdShortRe.Matches(normalized))
+    {
+      string rayon = !m.Groups["runwayNumber"].Success ? m.Groups["ray"].Value : "atc." + DoZiffer(m);
+      // A result of "on" or blank is not a real hold-short target and is dropped.
+      if (string.Equals(rayon, "on", StringComparison.OrdinalIgnoreCase) || string.IsNullOrWhiteSpace(rayon))
+      {
+        continue;
+      }
+
+      yield return Loc(new HoldShortInstruction(rayon), m);
+    }
+
+    // Cross runway
+    foreach (Match m in _crossRe.Matches(normalized))
+    {
+      yield return Loc(new CrossRunwayInstruction(DoZiffer(m)), m);
+    }
+
+    // Vacate (at runway X turn left/right after landing)
+    foreach (Match m in _vacateRe.Matches(normalized))
+    {
+      yield return Loc(new VacateRunwayInstruction(
+        m.Groups["side"].Value.ToLowerInvariant(),
+        FixViaPart(m.Groups["next"].Value.Trim())), m);
+    }
+
+    // Line up and wait
+    foreach (Match m in _lineUpRe.Matches(normalized))
+    {
+      yield return Loc(new LineUpAndWaitInstruction(DoZiffer(m)), m);
+    }
+
+    // Takeoff clearance
+    foreach (Match m in _takeoffClearRe.Matches(normalized))
+    {
+      yield return Loc(new TakeoffClearanceInstruction(
+        DoZiffer(m),
+        transmissionCallsign), m);
+    }
+
+    // Landing clearance
+    foreach (Match m in _landingClearRe.Matches(normalized))
+    {
+      yield return Loc(new LandingClearanceInstruction(
+        DoZiffer(m),
+        transmissionCallsign), m);
+    }
+
+    // Approach clearance
+    foreach (Match m in _approachRe.Matches(normalized))
+    {
+      yield return Loc(new ApproachClearanceInstruction(
+        m.Groups["type"].Value.ToUpperInvariant(),
+        DoZiffer(m)), m);
+    }
+
+    // IFR route clearance
+    foreach (Match m in _ifrRe.Matches(normalized))
+    {
+      // "resume own navigation" is searched in the whole transcript, not only inside this
+      // clearance, so every IFR match sees the same result.
+      Match additionalClearance = _resumeRe.Match(normalized);
+      yield return Loc(new IfrClearanceInstruction(
+        m.Groups["clearance"].Value.ToUpperInvariant(),
+        FixViaPart(m.Groups["flightLevel"].Value.Trim()),
+        !additionalClearance.Success ? string.Empty : additionalClearance.Groups["freeText"].Value), m);
+    }
+
+    // Direct to waypoint
+    foreach (Match m in _directRe.Matches(normalized))
+    {
+      yield return Loc(new DirectToInstruction(m.Groups["wp"].Value.ToUpperInvariant()), m);
+    }
+
+    // Resume own navigation
+    foreach (Match m in _resumeRe.Matches(normalized))
+    {
+      yield return Loc(new ResumeOwnNavigationInstruction(), m);
+    }
+
+    // Go around
+    foreach (Match m in _goAroundRe.Matches(normalized))
+    {
+      yield return Loc(new GoAroundInstruction(), m);
+    }
+
+    // Radar contact
+    foreach (Match m in _radarContactRe.Matches(normalized))
+    {
+      yield return Loc(new RadarContactInstruction(), m);
+    }
+
+    // Standby
+    foreach (Match m in _standbyRe.Matches(normalized))
+    {
+      yield return Loc(new StandbyInstruction(), m);
+    }
+
+    // Say again
+    foreach (Match m in _sayAgainRe.Matches(normalized))
+    {
+      yield return Loc(new SayAgainInstruction(), m);
+    }
+  }
+
+  /// <summary>Returns a copy of <paramref name="instruction"/> with Position and RawMatch set from the match.</summary>
+  private static T Loc<T>(T instruction, Match match) where T : AtcInstruction
+  {
+    // The `with {}` copy gets Position and RawMatch set, so the instance passed in is left
+    // untouched.
+    T result = (T)((AtcInstruction)instruction with{});
+    result.Position = match.Index;
+    result.RawMatch = match.Value;
+    return result;
+  }
+
+  private static string Subst(Match m)
+  {
+    return !m.Groups["fl"].Success ? m.Groups["freeText"].Value : m.Groups["fl"].Value;
+  }
+
+  /// <summary>Returns <c>true</c> if the flight level group was explicitly captured in this match.</summary>
+  private static bool IsFlightLevel(Match m)
+  {
+    return m.Groups["fl"].Success;
+  }
+
+  /// <summary>Returns the value of <c>runwayNumber</c> with the spoken side from the <c>side</c> group appended.</summary>
+  private static string DoZiffer(Match m)
+  {
+    if (!m.Groups["runwayNumber"].Success)
+    {
+      return string.Empty;
+    }
+
+    string newResult = m.Groups["runwayNumber"].Value;
+    string localise = m.Groups["side"].Value.ToLowerInvariant();
+    // Spoken sides become German suffixes, for example "27" with "left" gives "27 links". Any
+    // other side value leaves the number unchanged.
+    newResult = localise == "left"
+                  ? newResult + @" links"
+                  : localise == "right" ? newResult + @" rechts" : localise == "center" || localise == "centre" ? newResult + @" Mitte" : newResult;
+
+    return newResult;
+  }
+
+  // ── Private helpers ──────────────────────────────────────────────────────────
+
+  /// <summary>
+  /// Replaces NATO phonetic words.
+  /// Used for callsigns, taxiway names and destinations.
+  /// </summary>
+  private static readonly Regex NatoWordPattern = new Regex(
+    @"\b(alpha|bravo|charlie|delta|echo|foxtrot|golf|hotel|india|juliet{1,2}|kilo|lima|mike|" +
+    @"november|oscar|papa|quebec|romeo|sierra|tango|uniform|victor|whiskey|x-?ray|yankee|zulu|y)\b",
+    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+
+  private static string FixCallsignAlphabet(string text)
+  {
+    return NatoWordPattern.Replace(text, m => "atc." + DoZiffer(m));
+  }
+
+  /// <summary>
+  /// Converts a single NATO phonetic word to its letter; any other word is upper-cased.
+  /// </summary>
+  private static string DoZiffer(string w)
+  {
+    char? letter = NatoAlphabet.ToLetter(w);
+    // Words that are not a NATO word keep their letters but are upper-cased.
+    return letter != null ? letter.Value.ToString() : w.ToUpperInvariant();
+  }
+
+  /// <summary>
+  /// Keeps the first word and converts the following words to letters or upper case,
+  /// appending pure digit words to the preceding item.
+  /// </summary>
+  private static string FixStandName(string text)
+  {
+    string[] words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    // With fewer than two words there is nothing to convert, so the input is returned unchanged.
+    if (words.Length < 2)
+    {
+      return text;
+    }
+
+    string first = words[0];
+    List<string> parts = new();
+    foreach (string word in words.Skip(1))
+    {
+      char? letter = NatoAlphabet.ToLetter(word);
+      string converted = letter != null ? letter.Value.ToString().ToUpperInvariant() : word.ToUpperInvariant();
+      // A pure digit word is glued onto the item before it, so "stand bravo 12" comes out with
+      // "12" appended to the letter for bravo. A digit word directly after the first word has
+      // nothing before it in parts and stays separate.
+      if (parts.Count > 0 && word.All(char.IsAsciiDigit))
+      {
+        parts[^1] += converted;
+        continue;
+      }
+
+      parts.Add(converted);
+    }
+
+    return first + " " + string.Join(' ', parts);
+  }
+
+  private static string FixSceneryLocations(string text)
+  {
+    // Empty text is returned as is, since splitting it would yield nothing to capitalise.
+    if (text.Length == 0)
+    {
+      return text;
+    }
+
+    var words = text.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+      .Select(w => char.ToUpperInvariant(w[0]) + w[1..]);
+    return string.Join(' ', words);
+  }
+
+  private static string FixViaPart(string? text)
+  {
+    // Null, empty or whitespace-only input all give an empty string.
+    if (string.IsNullOrWhiteSpace(text))
+    {
+      return string.Empty;
+    }
+
+    // Commas count as separators just like spaces, and the word "via" itself is discarded. Every
+    // remaining word becomes its NATO letter or is upper-cased, so "via alpha, bravo" gives the
+    // two letters joined by a space.
+    var words = text.Split([' ', ','], StringSplitOptions.RemoveEmptyEntries)
+      .Where(t => !t.Equals("via", StringComparison.OrdinalIgnoreCase))
+      .Select(DoZiffer);
+    return string.Join(' ', words);
+  }
+}

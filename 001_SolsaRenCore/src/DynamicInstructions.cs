@@ -1,0 +1,59 @@
+namespace SolsaRen.Core;
+
+/// <summary>
+/// Information instruction indicating radar contact with aircraft.
+/// Used during radar vectoring procedures.
+/// </summary>
+/// <example>Radar contact, [CALLSIGN].</example>
+public sealed record RadarContactInstruction : AtcInstruction
+{
+    /// <inheritdoc />
+    public override InstructionKind Kind => InstructionKind.Information;
+
+    /// <inheritdoc />
+    /// <returns>Empty string - radar contact requires no readback</returns>
+    public override string Readback() => string.Empty;
+
+    /// <inheritdoc />
+    /// <returns>Explanation of radar contact in the requested language</returns>
+    /// <example>Arrival: Radar contact, [CALLSIGN] | 发话: radar contact, [CALLSIGN]</example>
+    public override string Explanation(Language language) => Say(language, "发话: radar contact", "arrival: radar contact");
+}
+
+/// <summary>
+/// Information instruction asking aircraft to standby.
+/// Temporary instruction to hold off other commands.
+/// </summary>
+/// <example>Unable [INSTRUCTION], Hold Short. Standby.</example>
+public sealed record StandbyInstruction : AtcInstruction
+{
+    /// <inheritdoc />
+    public override InstructionKind Kind => InstructionKind.Information;
+
+    /// <inheritdoc />
+    /// <returns>Pilot readback confirming standby</returns>
+    public override string Readback() => "Standby";
+
+    /// <inheritdoc />
+    /// <returns>Explanation of the standby instruction</returns>
+    public override string Explanation(Language language) => Say(language, "塔台：保持待命", "Tower: Hold position");
+}
+
+/// <summary>
+/// Information instruction asking aircraft to repeat last transmission.
+/// Used when ATC didn't catch or understand pilot's transmission.
+/// </summary>
+/// <example>Say Again.</example>
+public sealed record SayAgainInstruction : AtcInstruction
+{
+    /// <inheritdoc />
+    public override InstructionKind Kind => InstructionKind.Information;
+
+    /// <inheritdoc />
+    /// <returns>Empty string - say again requires no readback</returns>
+    public override string Readback() => string.Empty;
+
+    /// <inheritdoc />
+    /// <returns>Explanation of the say again instruction</returns>
+    public override string Explanation(Language language) => Say(language, "发话：请再说一遍", "Arrival: Say again");
+}

@@ -1,0 +1,116 @@
+using System.Globalization;
+
+namespace SolsaRen.Core;
+
+/// <summary>
+/// Der Erstanruf eines Piloten bei einer neuen Station.
+/// </summary>
+public static class Erstruf
+{
+    /// <summary>
+    /// Vertical speeds below 300 fpm in either direction count as level flight.
+    /// </summary>
+    private const double SteigSchwelleFpm = 300;
+
+    /// <summary>
+    /// Baut den Erstanruf aus dem letzten Frequenzwechsel des Funkspruchs.
+    /// Kein Erstanruf bei fehlendem Frequenzwechsel oder reinem Mithoeren.
+    /// </summary>
+    public static string? NachWechsel(
+        ParsedTransmission funkspruch, AtcInstruction? freigabe, FlightContext flug, Flugzustand? zustand)
+    {
+        // When one transmission holds several frequency changes, the last one decides the station
+        // called.
+        FrequencyChangeInstruction? uebergabe = funkspruch.UsableInstructions
+            .OfType<FrequencyChangeInstruction>().LastOrDefault();
+        if (uebergabe is null || uebergabe.MonitorOnly)
+            return null;
+
+        var teile = new List<string>();
+
+        // Station, callsign and altitude are each left out when empty, and the rest are joined
+        // with ", "; with none of them the result is an empty string, not null.
+        if (!string.IsNullOrWhiteSpace(uebergabe.Station))
+            teile.Add(StationAussprechen(uebergabe.Station.Trim()));
+
+        string callsign = Callsign(flug);
+        if (callsign.Length > 0) teile.Add(callsign);
+
+        string? hoehe = Hoehe(freigabe, zustand);
+        if (hoehe?.Length > 0) teile.Add(hoehe);
+
+        return string.Join(", ", teile);
+    }
+
+    /// <summary>
+    /// Freigabeanfrage an die Abflugstation; null ohne Zielflughafen oder Rufzeichen.
+    /// </summary>
+    public static string? Freigabe(FlightContext flug, char? atis)
+    {
+        if (string.IsNullOrWhiteSpace(flug.Arrival) || Callsign(flug).Length == 0) return null;
+
+        // A missing departure name falls back to a fixed word instead of leaving the call without
+        // a station.
+        string abflug = string.IsNullOrWhiteSpace(flug.DepartureName) ? "dort" : flug.DepartureName + "stadt";
+        var text = $"{abflug}, {Callsign(flug)}, query hr-{flug.Arrival.Trim().ToUpperInvariant()}";
+
+        // Non-letter ATIS codes are ignored rather than spelled.
+        if (atis is { } b && char.IsLetter(b))
+            text += ", zugewiesener Info " + StationAussprechen(NatoAlphabet.ToWord(char.ToUpperInvariant(b)));
+
+        return text;
+    }
+
+    /// <summary>Hoehenangabe aus Freigabe und aktuellem Flugzustand.</summary>
+    public static string? Hoehe(AtcInstruction? freigabe, Flugzustand? zustand)
+    {
+        var (level, isFlightLevel, befehl) = freigabe switch
+        {
+            ClimbInstruction steigen   => (steigen.Level, steigen.IsFlightLevel, "flug"),
+            DescendInstruction sinken  => (sinken.Level, sinken.IsFlightLevel, "d&ouml;glg"),
+            MaintainAltitudeInstruction halte => (halte.Level, halte.IsFlightLevel, "halte"),
+            _                          => (string.Empty, false, string.Empty),
+        };
+
+        // Non-flight-level targets go through the thousands formatter, so "5000" becomes "5,000".
+        string ziel = level.Length == 0
+            ? string.Empty
+            : isFlightLevel ? "Stimmfrequenz " + level : Callsign(level) + " Stimme";
+
+        // On the ground, or without simulator data, only the cleared target is stated.
+        if (zustand is null || zustand.AmBoden)
+            return ziel.Length == 0? string.Empty : befehl + " - " + ziel;
+
+        // With a clearance, its flight-level flag decides the format; without one, 10000 ft
+        // pressure altitude is the switch. Example: 23456 ft pressure altitude gives "235"; 4560
+        // ft altitude rounds to "4600", shown "4,600".
+        string aktuell = (level.Length > 0 ? isFlightLevel : zustand.DruckhoeheFuss >= 10000)
+            ? "Stimmfrequenz " + Math.Round(zustand.DruckhoeheFuss / 100).ToString("0", CultureInfo.InvariantCulture)
+            : Callsign((Math.Round(zustand.HoeheFuss / 100) * 100).ToString(CultureInfo.InvariantCulture)) + " Stimme";
+
+        if (Math.Abs(zustand.SteigrateFpm) < SteigSchwelleFpm)
+            return "gedreht hr" + aktuell;
+
+        string richtung = zustand.SteigrateFpm > 0 ? "flug" : "d&ouml;glg";
+        return ziel.Length == 0? $"status {aktuell}, {richtung}" : $"status {aktuell}, {richtung} - {ziel}";
+    }
+
+    private static string Callsign(FlightContext b)
+        => (string.IsNullOrWhiteSpace(b.SpokenCallsign) ? b.Callsign : b.SpokenCallsign).Trim();
+
+    private static string Callsign(string b)
+    {
+        // Values that are not integers, or are below 1000, pass through unchanged.
+        if (!int.TryParse(b, NumberStyles.Integer, CultureInfo.InvariantCulture, out int nummer) || nummer < 1000)
+            return b;
+        return nummer.ToString("#,0", CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Only the first letter of each word is upper-cased; the rest keeps its case, and repeated
+    /// spaces collapse.
+    /// </summary>
+    private static string StationAussprechen(string b) => string.Join(' ', b.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+        .Select(w => w.Length == 0? w
+            : char.ToUpperInvariant(w[0]) + w[1..]));
+}

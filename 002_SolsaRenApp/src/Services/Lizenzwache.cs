@@ -1,0 +1,16 @@
+using SolsaRen.Licensing;
+
+namespace SolsaRen.App.Services;
+
+/// <summary>
+/// Prüft anhand des gespeicherten Lizenztokens, ob der Live-Betrieb
+/// bzw. die Akademie freigeschaltet ist.
+/// </summary>
+internal static class Lizenzwache
+{
+    /// <summary>
+    /// Both checks read the same stored token and differ only in the product they ask about.
+    /// </summary>
+    public static bool DarfLive() => Lizenzpruefung.Erlaubt(LicenseGate.TokenPfad, Produkt.Live, "<LICENSE_VERIFICATION_KEY>");
+    public static bool DarfAcademy() => Lizenzpruefung.Erlaubt(LicenseGate.TokenPfad, Produkt.Academy, "<LICENSE_VERIFICATION_KEY>");
+}

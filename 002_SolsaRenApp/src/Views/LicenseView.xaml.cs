@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace SolsaRen.App.Views;
+
+public partial class LicenseView : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the XAML; state comes through DataContext.
+    /// </summary>
+    public LicenseView()
+    {
+        InitializeComponent();
+    }
+}
