@@ -464,10 +464,7 @@ public sealed class AtcTransmissionParser
   {
     // The `with {}` copy gets Position and RawMatch set, so the instance passed in is left
     // untouched.
-    T result = (T)((AtcInstruction)instruction with{});
-    result.Position = match.Index;
-    result.RawMatch = match.Value;
-    return result;
+    return (T)((AtcInstruction)instruction with { Position = match.Index, RawMatch = match.Value });
   }
 
   private static string Subst(Match m)

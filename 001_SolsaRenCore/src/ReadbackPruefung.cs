@@ -68,6 +68,20 @@ public static partial class ReadbackPruefung
         _                               => null
     };
 
+    /// <summary>
+    /// Das eigene Rufzeichen am Ende des Readbacks, in seiner gesprochenen Form: richtig, wenn es im Satz steht,
+    /// sonst fehlt es — <c>null</c> ohne Rufzeichen im Flugkontext.
+    /// </summary>
+    private static PruefPunkt? Flugflaeche(FlightContext flug, IReadOnlyList<string> kanonisch)
+    {
+        var gesprochen = string.IsNullOrWhiteSpace(flug.SpokenCallsign) ? CallsignResolver.ToSpoken(flug.Callsign) : flug.SpokenCallsign;
+        var tokens = Bewertung.Kanonisch(gesprochen);
+        if (tokens.Count == 0)
+            return null;
+        var anzeige = string.IsNullOrWhiteSpace(flug.Callsign) ? flug.SpokenCallsign.Trim() : flug.Callsign.Trim().ToUpperInvariant();
+        return new PruefPunkt(anzeige, null, Erscheint(kanonisch, tokens) ? PruefStatus.Richtig : PruefStatus.Fehlt);
+    }
+
     /// <summary>Eine Höhe im Readback: als Flugfläche oder als Höhe in Fuß.</summary>
     private static ReadbackPhrase Flaeche(string level, bool isFlightLevel) =>
         isFlightLevel

@@ -4,7 +4,7 @@ namespace SolsaRen.Core;
 /// <param name="Soll">Soll-Wert.</param>
 /// <param name="Gesagt">Tatsächlich erkannter Wert.</param>
 /// <param name="Status">Prüfstatus.</param>
-public sealed record PruefPunkt(string Soll, string Gesagt, PruefStatus Status);
+public sealed record PruefPunkt(string Soll, string? Gesagt, PruefStatus Status);
 
 /// <summary>Gesamtergebnis von Readback und Anweisung.</summary>
 /// <param name="Punkte">Einzelprüfungen.</param>

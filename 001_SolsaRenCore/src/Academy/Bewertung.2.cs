@@ -305,6 +305,25 @@ public static partial class Bewertung
         return (int)Math.Round(100d * anteil / gesamt, MidpointRounding.AwayFromZero);
     }
 
+    /// <summary>
+    /// Die beste Stelle eines Teils in den erkannten Wörtern: Anteil der Wörter, die dort in Folge passen (0..1),
+    /// gesucht ab <paramref name="begin"/>, dann davor; sicher nur bei vollständiger Übereinstimmung.
+    /// </summary>
+    private static MatchScore LocAligned(IReadOnlyList<string> teil, IReadOnlyList<string> erkannt, int begin)
+    {
+        var bester = new MatchScore(0, begin, false);
+        var stellen = Enumerable.Range(begin, Math.Max(0, erkannt.Count - begin))
+            .Concat(Enumerable.Range(0, Math.Min(begin, erkannt.Count)));
+        foreach (var stelle in stellen)
+        {
+            var gleich = teil.Where((wort, i) => stelle + i < erkannt.Count && erkannt[stelle + i] == wort).Count();
+            // Only a strictly better share replaces the earlier find, so positions from begin win ties.
+            if ((double)gleich / teil.Count > bester.Score)
+                bester = new MatchScore((double)gleich / teil.Count, stelle, gleich == teil.Count);
+        }
+        return bester;
+    }
+
     private sealed record AnswerPart(IReadOnlyList<string> Tokens, bool IsFilled, string Text);
 
     private sealed record MatchScore(double Score, int Position, bool IsCertain);

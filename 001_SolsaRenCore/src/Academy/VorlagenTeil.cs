@@ -1,4 +1,4 @@
 namespace SolsaRen.Core.Academy;
 
 /// <summary>Vorlagenbestandteil</summary>
-public sealed record VorlagenTeil(string Text, string Platzhalter);
+public sealed record VorlagenTeil(string Text, string? Platzhalter);

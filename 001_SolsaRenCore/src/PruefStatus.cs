@@ -1,0 +1,9 @@
+namespace SolsaRen.Core;
+
+/// <summary>Ergebnis eines Prüfpunkts im Readback.</summary>
+public enum PruefStatus
+{
+    Richtig,
+    Falsch,
+    Fehlt,
+}
