@@ -21,7 +21,7 @@ public sealed record ApproachClearanceInstruction(string ApproachType, string Ru
     {
         // A blank ApproachType is replaced by a fixed phrase, so the readback still names an
         // approach.
-        string str = string.IsNullOrWhiteSpace(ApproachType) ? "遥控近进" : ApproachType + " approach";
+        string str = string.IsNullOrWhiteSpace(ApproachType) ? "approach" : ApproachType + " approach";
         // ApproachType "ILS" with Runway "25L" gives "Cleared ILS approach, Runway 25L". With a
         // blank Runway, the text stops after the approach.
         return !string.IsNullOrWhiteSpace(Runway) ? "Cleared " + str + ", Runway " + Runway : "Cleared " + str;
@@ -32,11 +32,11 @@ public sealed record ApproachClearanceInstruction(string ApproachType, string Ru
     /// <example>Arrival: Cleared ILS approach, Runway 25L, [CALLSIGN]</example>
     public override string Explanation(Language language)
     {
-        // This value feeds only the Chinese text. It falls back to "Radar" when ApproachType is
+        // This value feeds only the German text. It falls back to "Radar" when ApproachType is
         // blank.
-        string str = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : "雷达引导" + ApproachType + "近进";
+        string str = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : ApproachType + "-Anflug freigegeben";
         // This is the English counterpart of the value above, with the same "Radar" fallback.
         string content = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : "Cleared " + ApproachType + " approach";
-        return !string.IsNullOrWhiteSpace(Runway) ? Say(language, $"发话: 机组被允许接 {str}, 跑道{Runway}", $"arrival: {content}, runway{Runway}") : Say(language, $"发话: 机组被允许接 {str}。", $"arrival: {content}");
+        return !string.IsNullOrWhiteSpace(Runway) ? Say(language, $"Arrival: {content}, runway {Runway}", $"Anflug: {str}, Piste {Runway}") : Say(language, $"Arrival: {content}", $"Anflug: {str}");
     }
 }

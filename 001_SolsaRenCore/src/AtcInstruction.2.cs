@@ -10,7 +10,7 @@ public sealed record DirectToInstruction(string Waypoint) : AtcInstruction
     public override string Readback() => "DIRECT " + Waypoint;
 
     /// <summary>Returns user-facing instruction explanation.</summary>
-    public override string Explanation(Language language) => Say(language, "Direkt nach " + Waypoint + ".", "Direct " + Waypoint + ".");
+    public override string Explanation(Language language) => Say(language, "Direct " + Waypoint + ".", "Direkt nach " + Waypoint + ".");
 }
 
 /// <summary>A transponder code instruction extracted from ATC speech.</summary>
@@ -23,7 +23,7 @@ public sealed record SquawkInstruction(string Code) : AtcInstruction
     public override string Readback() => "SQUAWK " + Code;
 
     /// <summary>Returns user-facing instruction explanation.</summary>
-    public override string Explanation(Language language) => Say(language, "Transponder " + Code + ".", "Squawk " + Code + ".");
+    public override string Explanation(Language language) => Say(language, "Squawk " + Code + ".", "Transponder " + Code + ".");
 }
 
 /// <summary>An altimeter setting instruction expressed as QNH.</summary>
@@ -37,7 +37,7 @@ public sealed record QnhInstruction(string Value, bool IsInchesOfMercury) : AtcI
 
     /// <summary>Returns user-facing instruction explanation.</summary>
     public override string Explanation(Language language) => IsInchesOfMercury
-        ? Say(language, "QNH " + Value + " inHg.", "Altimeter " + Value + " inHg.")
+        ? Say(language, "Altimeter " + Value + " inHg.", "QNH " + Value + " inHg.")
         : Say(language, "QNH " + Value + " hPa.", "QNH " + Value + " hPa.");
 }
 
@@ -77,10 +77,10 @@ public sealed record FrequencyChangeInstruction(string Station, string Frequency
         // the leading verb.
         if (MonitorOnly)
         {
-            return Say(language, "Höre auf " + schedStation + schedFreqText + ".", "Monitor " + station + freqText + ".");
+            return Say(language, "Monitor " + station + freqText + ".", "Höre auf " + schedStation + schedFreqText + ".");
         }
 
-        return Say(language, "Wechsel nach " + schedStation + schedFreqText + ".", "Change to " + station + freqText + ".");
+        return Say(language, "Change to " + station + freqText + ".", "Wechsel nach " + schedStation + schedFreqText + ".");
     }
 }
 
@@ -95,8 +95,8 @@ public sealed record PushbackInstruction(string Facing) : AtcInstruction
 
     /// <summary>Returns user-facing instruction explanation.</summary>
     public override string Explanation(Language language) => string.IsNullOrWhiteSpace(Facing)
-        ? Say(language, "Schieben best\u00e4tigt.", "Pushback approved.")
-        : Say(language, "Schieben nach " + Facing + ".", "Pushback facing " + Facing + ".");
+        ? Say(language, "Pushback approved.", "Schieben best\u00e4tigt.")
+        : Say(language, "Pushback facing " + Facing + ".", "Schieben nach " + Facing + ".");
 }
 
 /// <summary>A taxi route instruction.</summary>
@@ -134,13 +134,13 @@ public sealed record TaxiInstruction(string Destination, string Route, string Ho
     {
         // The sentence is built by appending each non-blank part, keeping the same Say argument
         // order in every step.
-        string text = Say(language, "Rollen", "Taxi");
+        string text = Say(language, "Taxi", "Rollen");
         if (!string.IsNullOrWhiteSpace(Destination))
         {
-            text += Say(language, " TO " + Destination, " To " + Place(language, Destination));
+            text += Say(language, " to " + Destination, " zu " + Place(language, Destination));
         }
         // Route is passed through unchanged, while Destination and HoldingPoint go through Place
-        // for the second text.
+        // for the German text.
         if (!string.IsNullOrWhiteSpace(Route))
         {
             text += Say(language, " Via " + Route, " Via " + Route);
@@ -164,7 +164,7 @@ public sealed record HoldShortInstruction(string Location) : AtcInstruction
     public override string Readback() => "HOLD SHORT " + Location;
 
     /// <summary>Returns user-facing instruction explanation.</summary>
-    public override string Explanation(Language language) => Say(language, "Warte vor " + Location + ".", "Hold short " + Place(language, Location) + ".");
+    public override string Explanation(Language language) => Say(language, "Hold short " + Location + ".", "Warte vor " + Place(language, Location) + ".");
 }
 
 /// <summary>A runway crossing instruction.</summary>
@@ -177,7 +177,7 @@ public sealed record CrossRunwayInstruction(string Runway) : AtcInstruction
     public override string Readback() => Runway.Length <= 0 ? "CROSS" : "CROSS " + Runway;
 
     /// <summary>Returns user-facing instruction explanation.</summary>
-    public override string Explanation(Language language) => Say(language, "Bahn \u00fcberqueren " + Runway + ".", "Cross runway " + Runway + ".");
+    public override string Explanation(Language language) => Say(language, "Cross runway " + Runway + ".", "Bahn \u00fcberqueren " + Runway + ".");
 }
 
 /// <summary>An instruction to vacate the active runway.</summary>
@@ -213,14 +213,14 @@ public sealed record VacateRunwayInstruction(string Richtung, string Abrollweg) 
         // the readback.
         if (Abrollweg.Length > 0)
         {
-            return Say(language, "Bahn verlassen bei " + Abrollweg + ".", "Vacate at " + Abrollweg + ".");
+            return Say(language, "Vacate at " + Abrollweg + ".", "Bahn verlassen bei " + Abrollweg + ".");
         }
 
         if (Richtung.Length <= 0)
         {
-            return Say(language, "Bahn frei machen.", "Vacate runway.");
+            return Say(language, "Vacate runway.", "Bahn frei machen.");
         }
 
-        return Say(language, "Bahn verlassen nach " + Richtung + ".", "Vacate " + (Richtung == "NÄCHSTE" ? "at the next taxiway" : "next") + ".");
+        return Say(language, "Vacate " + (Richtung == "NÄCHSTE" ? "at the next taxiway" : "next") + ".", "Bahn verlassen nach " + Richtung + ".");
     }
 }

@@ -41,7 +41,7 @@ public sealed record ClimbInstruction(string Level, bool IsFlightLevel) : AtcIns
     public override InstructionKind Kind => InstructionKind.Altitude;
 
     public override string Readback() =>
-        IsFlightLevel ? $"Steiging FL{Level}" : $"Steiging auf {Level}ft";
+        IsFlightLevel ? $"Steigen FL{Level}" : $"Steigen auf {Level}ft";
 
     public override string Explanation(Language language) =>
         IsFlightLevel

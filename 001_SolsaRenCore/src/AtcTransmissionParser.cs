@@ -37,6 +37,19 @@ public sealed class AtcTransmissionParser
     "runway\\s+\\d{1,2}\\s*(?:left|right|cent(?:er|re))?|" +
     "(?:stand|gate|apron)\\s+\\w+(?:\\s+\\d{1,3})?";
 
+  /// <summary>
+  /// A runway with its number and an optional side, spoken ("25 left") or written ("25l").
+  /// </summary>
+  private const string _runwayPat =
+    "runway\\s+(?<runwayNumber>\\d{1,2})\\s*(?<side>left|right|cent(?:er|re)|[lrc])?\\b";
+
+  /// <summary>
+  /// The level of a climb, descent or maintain: three digits as a flight level (not followed by
+  /// feet or knots), otherwise an altitude in feet.
+  /// </summary>
+  private const string _levelPat =
+    @"(?:(?:flight\s+level\s+|fl\s+|level\s+)?(?<fl>\d{3})(?!\s*(?:feet|knots|kt)\b)|(?:altitude\s+)?(?<freeText>\d{3,5})(?:\s+feet)?)\b";
+
   // ── Location patterns ───────────────────────────────────────────────────────
 
   /// <summary>
@@ -45,7 +58,7 @@ public sealed class AtcTransmissionParser
   /// for the lifetime of the application — no per-Parse() allocation overhead.
   /// </summary>
   private static readonly Regex _callsignRe = new(
-    _callsignOrChain,
+    "(?<firstword>" + _natPat + ")\\s*(?<suffix>\\d{0,2})(?:\\s*(?:,|and)?\\s*" + _callsignWord + "){0,5}",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   /// <summary>
@@ -53,19 +66,19 @@ public sealed class AtcTransmissionParser
   /// concurrent Parse calls.
   /// </summary>
   private static readonly Regex _climbRe = new(
-    @"\b(?:climb|maintain|continue\s+climb(?:ing)?)\s+(?:flight\s+level\s+|fl\s+|level\s+)?(\d{3})\b",
+    @"\b(?:climb|maintain|continue\s+climb(?:ing)?)\s+" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _descendRe = new(
-    @"\bdescend\s+(?:flight\s+level\s+|fl\s+|level\s+)?(\d{3})\b",
+    @"\bdescend\s+" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _maintainRe = new(
-    @"\bmaintain\s+(?:flight\s+level\s+|fl\s+|level\s+)?(\d{3})\b",
+    @"\bmaintain\s+" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _headingRe = new(
-    @"\b(turn\s+(left|right)\s+)?heading\s+(\d{3})\b",
+    @"\b(?:turn\s+(?<direction>left|right)\s+)?heading\s+(?<heading>\d{3})\b",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _turnRe = new(
@@ -73,98 +86,94 @@ public sealed class AtcTransmissionParser
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _speedRe = new(
-    @"\b(?:maintain|reduce|increase|decrease(?:\s+to)?)\s+(?:speed\s+)?(\d{3})(?:\s+knots)?\b",
+    @"\b(?<verb>maintain|reduce|increase|decrease)\s+(?:to\s+)?(?:speed\s+)?(?:to\s+)?(?<speed>\d{3})(?:\s+(?:knots|kt))?\b",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _squawkRe = new(
-    @"\bsquawk\s+(\d{4})\b",
+    @"\bsquawk\s+(?<code>\d{4})\b",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _qnhRe = new(
-    @"\bqnh\s+(\d{3,4})\b",
+    @"\bqnh\s+(?<value>\d{3,4})\b(?!\s+inhg)",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   /// <summary>
-  /// This pattern needs the trailing "inhg". The plain QNH pattern below matches 3 or 4 digits with
-  /// or without it.
+  /// This pattern needs the trailing "inhg". The plain QNH pattern above matches 3 or 4 digits
+  /// without it.
   /// </summary>
   private static readonly Regex _qnhInhgRe = new(
-    @"\bqnh\s+(\d{4})\s+inhg\b",
+    @"\bqnh\s+(?<value>\d{4})\s+inhg\b",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _frequencyRe = new(
-    @"\b(contact|monitor)\s+(\w+(?:\s+\w+)?)\s+(?:on\s+)?(?:the\s+)?(\d{3}[.,]\d{1,3})\b",
+    @"\b(?<verb>contact|monitor)\s+(?<facility>\w+(?:\s+\w+)?)\s+(?:on\s+)?(?:the\s+)?(?<frequency>\d{3}[.,]\d{1,3})\b",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _pushbackRe = new(
-    @"\bpush\s*back\s+(\w+(?:\s+\w+)?)\s+(?:may|clear|cleared|pushback(?:\s+is)?)",
+    @"\bpush\s*back\s+(?<name>\w+(?:\s+\w+)?)\s+(?:may|clear|cleared|pushback(?:\s+is)?)",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   /// <summary>
   /// The lazy "r" group stops before "runway" when no number follows, before "holding point",
-  /// before a "via" that does not lead into a runway or taxiway, or at a comma or the end.
+  /// before a "via" that does not lead into a runway or taxiway, before "to", or at a comma or the
+  /// end. A "via"
+  /// after the destination fills "r" too.
   /// </summary>
   private static readonly Regex _taxiRe = new(
-    @"\btaxi\s+(?:via\s+(?<r>[^,]+?)(?=\s+runway(?!\s+\d{1,2})|\s+holding\s+point|\s+via(?!\s+\w+\s+(?:runway|taxiway))|,|$)\s*,?)?," +
-    @"\s*(?:to\s+)?(?:(?<another>(?:runway|stand|gate|apron|parking|holding\s+point)\s+&\s+(?:runway|stand|gate|apron|parking|holding\s+point)\b.+)|(?<dest>(?:stand|gate|apron|parking|holding\s+point)\b.+|(?!(?:for|to|according|while)\b).+))",
+    @"\btaxi\s+(?:via\s+(?<r>[^,]+?)(?=\s+runway(?!\s+\d{1,2})|\s+holding\s+point|\s+via(?!\s+\w+\s+(?:runway|taxiway))|\s+to\s|,|$)\s*,?)?" +
+    @"\s*(?:to\s+)?(?:(?<another>(?:runway|stand|gate|apron|parking|holding\s+point)\s+&\s+(?:runway|stand|gate|apron|parking|holding\s+point)\b.+)|(?<dest>(?:stand|gate|apron|parking|holding\s+point)\b.+?|(?!(?:for|to|according|while)\b).+?))(?:\s+via\s+(?<r>.+))?$",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   /// <summary>
   /// The lookahead and the consuming group use the same alternation, so the target is captured in
-  /// group 1 and also included in the match text.
+  /// "ray" and also included in the match text.
   /// </summary>
   private static readonly Regex _holdShortRe = new(
     @"(?:hold\s+short|remain(?:\s+(?:here|at|sure))?)\s+(?:of\s+)?" +
-    @"(?=(runway\s+\d+|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+))" +
+    @"(?=(?<ray>runway\s+(?<runwayNumber>\d+)|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+))" +
     @"(?:runway\s+\d+|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+)",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _crossRe = new(
-    @"\bcross\s+(runway\s+\d+[lrc]?)\b",
+    @"\bcross\s+" + _runwayPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _vacateRe = new(
-    @"\b(next|at|after|before|for)\b\s+(runway\s+\d+[lrc]?|" + _callsignWord + @")\s+" +
-    @"turn\s+(left|right)\s+(.+)",
+    @"\b(?<at>next|at|after|before|for)\b\s+(?<next>runway\s+\d+[lrc]?|" + _callsignWord + @")\s+" +
+    @"turn\s+(?<side>left|right)\s+(.+)",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   /// <summary>
-  /// Every lookahead has to succeed at the same position before "runway N" is consumed.
+  /// The runway follows the phrase or comes before it.
   /// </summary>
   private static readonly Regex _lineUpRe = new(
-    @"\b(?:line\s+up(?:\s+and\s+wait)|hold(?:\s+your\s+position))\s+" +
-    @"(?="+ _callsignWord + @"\s+cleared\s+for\s+take\s*off)" +
-    @"(?=(runway\s+\d+)(\s+to\s+(" + _callsignWord + @"|downwind)|\s|,|$|\.))" +
-    @"(runway\s+\d+)\b",
+    @"\b(?:" + _runwayPat + @"\s+)?(?:line\s+up(?:\s+and\s+wait)|hold(?:\s+your\s+position))\b(?:\s+" + _runwayPat + ")?",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _takeoffClearRe = new(
-    @"\b(?:(line\s+up(?:\s+and\s+wait)\.?(?:\s+and\s+(?:hold|wait)(?:\s+position)?)?|hold\s+your\s+position)\.?\s*)?(?:cleared\s+for\s+take\s*off|takeoff\s+clearance)\b" +
-    @"(?=(runway\s+\d+)(\s+to\s+(" + _callsignWord + @"|downwind)|\s|,|$|\.))" +
-    @"(runway\s+\d+)\b",
+    @"\b(?:" + _runwayPat + @"\s+)?(?:(line\s+up(?:\s+and\s+wait)\.?(?:\s+and\s+(?:hold|wait)(?:\s+position)?)?|hold\s+your\s+position)\.?\s*)?(?:cleared\s+for\s+take\s*off|takeoff\s+clearance)\b" +
+    @"(?:\s+" + _runwayPat + ")?",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _landingClearRe = new(
-    @"\b(cleared\s+to\s+land(?:\s+runway)?|cleared\s+to\s+land\s+runway\s+)\s+" +
-    @"(?=(runway\s+\d+)(\s+to\s+(" + _callsignWord + @"|downwind)|\s|,|$|\.))" +
-    @"(runway\s+\d+)\b",
+    @"\b(?:" + _runwayPat + @"\s+)?cleared\s+to\s+land\b(?:\s+" + _runwayPat + ")?",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   /// <summary>
   /// The runway part matches only when the number ends in l, r or c.
   /// </summary>
   private static readonly Regex _approachRe = new(
-    @"\bcleared\s+for\s+the\s+(\w+)\s+approach(?:\s+(?:runway\s+)?(\d+)[lrc]\b)?",
+    @"\bcleared\s+for\s+the\s+(?<type>\w+)\s+approach(?:\s+(?:runway\s+)?(?<runwayNumber>\d+)(?<side>[lrc])\b)?",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _ifrRe = new(
-    @"\b(you\s+(?:are\s+)?)(cleared|cleared\s+to)" +
+    @"\b(you\s+(?:are\s+)?)(cleared\s+to|cleared)" +
     @"(?=\s+(.+?)(?:\s+,?\s*(maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level)?(?:\s+,\s+|\s+,|,|$))" +
-    @"\s+(.+?)(?=\s+,?\s*(maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level|$)(.*)$",
+    @"\s+(?<clearance>.+?)(?=\s+,?\s*(?<flightLevel>maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level|$)(.*)$",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _directRe = new(
-    @"\bdirect\s+" + _callsignWord + @"\b",
+    @"\bdirect\s+(?<wp>" + _callsignWord + @")\b",
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _resumeRe = new(
@@ -240,9 +249,9 @@ public sealed class AtcTransmissionParser
     var headingMatches = _headingRe.Matches(normalized);
     foreach (Match m in headingMatches)
     {
-      // Any direction other than "left", including an empty one, maps to Right.
-      TurnDirection direction = m.Groups["direction"].Value.Equals("left", StringComparison.OrdinalIgnoreCase)
-        ? TurnDirection.Left : TurnDirection.Right;
+      // Without a turn word the heading has no direction.
+      TurnDirection direction = m.Groups["direction"].Value.ToLowerInvariant() switch
+        { "left" => TurnDirection.Left, "right" => TurnDirection.Right, _ => TurnDirection.None };
       yield return Loc(new HeadingInstruction(m.Groups["heading"].Value, direction), m);
     }
 
@@ -262,14 +271,14 @@ public sealed class AtcTransmissionParser
     // Speed
     foreach (Match m in _speedRe.Matches(normalized))
     {
-      // Only "knots", "kt" and "mach" are recognised. Every other unit gives an empty string.
-      string speedUnit = m.Groups["unit"].Value.Trim() switch
+      // The verb gives the qualifier that the explanation words: slower, faster or maintain.
+      string qualifier = m.Groups["verb"].Value.ToLowerInvariant() switch
                          {
-                           "knots" or "kt" => "knots",
-                           "mach" => "mach",
+                           "reduce" or "decrease" => "langsamer",
+                           "increase" => "schneller",
                            _ => string.Empty
                          };
-      yield return Loc(new SpeedInstruction(m.Groups["speed"].Value, speedUnit), m);
+      yield return Loc(new SpeedInstruction(m.Groups["speed"].Value, qualifier), m);
     }
 
     // Squawk
@@ -281,17 +290,16 @@ public sealed class AtcTransmissionParser
     // QNH INHG
     foreach (Match m in _qnhInhgRe.Matches(normalized))
     {
-      yield return Loc(new QnhInstruction(m.Groups["value"].Value, false), m);
+      string inhExtract = m.Groups["value"].Value;
+      // The value is split after its second character, so "2992" becomes "29.92". The group is
+      // always 4 digits long, so both slices are non-empty.
+      yield return Loc(new QnhInstruction(inhExtract[..2] + "." + inhExtract[2..], true), m);
     }
 
     // QNH
     foreach (Match m in _qnhRe.Matches(normalized))
     {
-      string inhExtract = m.Groups["value"].Value;
-      // The value is split after its second character. For example, "2992" becomes "29.92", and a
-      // three-digit "998" becomes "99.8". Because the group is 3 or 4 digits long, both slices are
-      // always non-empty.
-      yield return Loc(new QnhInstruction(inhExtract[..2] + "." + inhExtract[2..], true), m);
+      yield return Loc(new QnhInstruction(m.Groups["value"].Value, false), m);
     }
 
     // Frequency change (contact / monitor)
@@ -356,7 +364,7 @@ public sealed class AtcTransmissionParser
     // Hold short
     foreach (Match m in _holdShortRe.Matches(normalized))
     {
-      string rayon = !m.Groups["runwayNumber"].Success ? m.Groups["ray"].Value : "atc." + DoZiffer(m);
+      string rayon = !m.Groups["runwayNumber"].Success ? m.Groups["ray"].Value : "runway " + DoZiffer(m.Groups["runwayNumber"].Value);
       // A result of "on" or blank is not a real hold-short target and is dropped.
       if (string.Equals(rayon, "on", StringComparison.OrdinalIgnoreCase) || string.IsNullOrWhiteSpace(rayon))
       {
@@ -375,8 +383,9 @@ public sealed class AtcTransmissionParser
     // Vacate (at runway X turn left/right after landing)
     foreach (Match m in _vacateRe.Matches(normalized))
     {
+      // "next" is the word the explanation knows; otherwise the turn side is the direction.
       yield return Loc(new VacateRunwayInstruction(
-        m.Groups["side"].Value.ToLowerInvariant(),
+        m.Groups["at"].Value.Equals("next", StringComparison.OrdinalIgnoreCase) ? "NÄCHSTE" : m.Groups["side"].Value.ToUpperInvariant(),
         FixViaPart(m.Groups["next"].Value.Trim())), m);
     }
 
@@ -391,7 +400,7 @@ public sealed class AtcTransmissionParser
     {
       yield return Loc(new TakeoffClearanceInstruction(
         DoZiffer(m),
-        transmissionCallsign), m);
+        string.Empty), m);
     }
 
     // Landing clearance
@@ -399,7 +408,7 @@ public sealed class AtcTransmissionParser
     {
       yield return Loc(new LandingClearanceInstruction(
         DoZiffer(m),
-        transmissionCallsign), m);
+        string.Empty), m);
     }
 
     // Approach clearance
@@ -413,13 +422,11 @@ public sealed class AtcTransmissionParser
     // IFR route clearance
     foreach (Match m in _ifrRe.Matches(normalized))
     {
-      // "resume own navigation" is searched in the whole transcript, not only inside this
-      // clearance, so every IFR match sees the same result.
-      Match additionalClearance = _resumeRe.Match(normalized);
+      // The clearance names no departure; the climb or maintain that follows is the initial climb.
       yield return Loc(new IfrClearanceInstruction(
         m.Groups["clearance"].Value.ToUpperInvariant(),
-        FixViaPart(m.Groups["flightLevel"].Value.Trim()),
-        !additionalClearance.Success ? string.Empty : additionalClearance.Groups["freeText"].Value), m);
+        string.Empty,
+        FixViaPart(m.Groups["flightLevel"].Value.Trim())), m);
     }
 
     // Direct to waypoint
@@ -478,7 +485,7 @@ public sealed class AtcTransmissionParser
     return m.Groups["fl"].Success;
   }
 
-  /// <summary>Returns the value of <c>runwayNumber</c> with the spoken side from the <c>side</c> group appended.</summary>
+  /// <summary>Returns the value of <c>runwayNumber</c> with the side from the <c>side</c> group appended as L, R or C.</summary>
   private static string DoZiffer(Match m)
   {
     if (!m.Groups["runwayNumber"].Success)
@@ -488,11 +495,11 @@ public sealed class AtcTransmissionParser
 
     string newResult = m.Groups["runwayNumber"].Value;
     string localise = m.Groups["side"].Value.ToLowerInvariant();
-    // Spoken sides become German suffixes, for example "27" with "left" gives "27 links". Any
-    // other side value leaves the number unchanged.
-    newResult = localise == "left"
-                  ? newResult + @" links"
-                  : localise == "right" ? newResult + @" rechts" : localise == "center" || localise == "centre" ? newResult + @" Mitte" : newResult;
+    // Spoken or written sides become the designator letter, for example "27" with "left" gives
+    // "27L". Any other side value leaves the number unchanged.
+    newResult = localise is "left" or "l"
+                  ? newResult + "L"
+                  : localise is "right" or "r" ? newResult + "R" : localise is "center" or "centre" or "c" ? newResult + "C" : newResult;
 
     return newResult;
   }
@@ -510,7 +517,7 @@ public sealed class AtcTransmissionParser
 
   private static string FixCallsignAlphabet(string text)
   {
-    return NatoWordPattern.Replace(text, m => "atc." + DoZiffer(m));
+    return NatoWordPattern.Replace(text, m => DoZiffer(m.Value));
   }
 
   /// <summary>

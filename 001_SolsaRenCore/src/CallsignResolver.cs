@@ -105,8 +105,7 @@ public static class CallsignResolver
     private static readonly Regex AirlineCallsign = new(@"^(?<icao>[A-Z]{2,3})(?<number>\d{1,4}[A-Z]?)$", RegexOptions.Compiled);
 
     /// <summary>
-    /// Lookup ignores case, and the two-letter key "LH" is reachable because the regex allows a
-    /// two-letter prefix.
+    /// Lookup ignores case; the keys are the airlines' ICAO codes.
     /// </summary>
     private static readonly Dictionary<string, string> Airlines = new(StringComparer.OrdinalIgnoreCase)
     {
@@ -126,7 +125,7 @@ public static class CallsignResolver
         ["IBE"] = "Iberia",     ["JBU"] = "Jetblue",    ["JNT"] = "Jade Cargo",
         ["JST"] = "Jetstream",  ["KAC"] = "Kuwait",     ["KLM"] = "KLM",
         ["KZR"] = "Air Astana",
-        ["LAN"] = "LATAM",      ["LH"] = "Lufthansa", ["LHA"] = "Business Air", ["LOT"] = "Lot polish",
+        ["LAN"] = "LATAM",      ["DLH"] = "Lufthansa", ["LHA"] = "Business Air", ["LOT"] = "Lot polish",
         ["MWW"] = "Swiss",      ["MSR"] = "Egyptair",
         ["MXD"] = "Aeromexpress", ["NAX"] = "Nordic Star", ["NCA"] = "Nippon Cargo",
         ["NKS"] = "Spirit",     ["NYL"] = "Nova Air",   ["NWA"] = "Northwest", ["NWC"] = "Nippon",

@@ -16,8 +16,8 @@ public sealed record RadarContactInstruction : AtcInstruction
 
     /// <inheritdoc />
     /// <returns>Explanation of radar contact in the requested language</returns>
-    /// <example>Arrival: Radar contact, [CALLSIGN] | 发话: radar contact, [CALLSIGN]</example>
-    public override string Explanation(Language language) => Say(language, "发话: radar contact", "arrival: radar contact");
+    /// <example>Radar contact | Radarkontakt</example>
+    public override string Explanation(Language language) => Say(language, "Radar contact", "Radarkontakt");
 }
 
 /// <summary>
@@ -36,7 +36,7 @@ public sealed record StandbyInstruction : AtcInstruction
 
     /// <inheritdoc />
     /// <returns>Explanation of the standby instruction</returns>
-    public override string Explanation(Language language) => Say(language, "塔台：保持待命", "Tower: Hold position");
+    public override string Explanation(Language language) => Say(language, "Stand by", "Bitte warten");
 }
 
 /// <summary>
@@ -55,5 +55,5 @@ public sealed record SayAgainInstruction : AtcInstruction
 
     /// <inheritdoc />
     /// <returns>Explanation of the say again instruction</returns>
-    public override string Explanation(Language language) => Say(language, "发话：请再说一遍", "Arrival: Say again");
+    public override string Explanation(Language language) => Say(language, "Say again", "Bitte wiederholen");
 }

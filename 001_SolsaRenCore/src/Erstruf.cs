@@ -49,14 +49,14 @@ public static class Erstruf
     {
         if (string.IsNullOrWhiteSpace(flug.Arrival) || Callsign(flug).Length == 0) return null;
 
-        // A missing departure name falls back to a fixed word instead of leaving the call without
-        // a station.
-        string abflug = string.IsNullOrWhiteSpace(flug.DepartureName) ? "dort" : flug.DepartureName + "stadt";
-        var text = $"{abflug}, {Callsign(flug)}, query hr-{flug.Arrival.Trim().ToUpperInvariant()}";
+        // A missing departure name leaves the bare station name instead of a call without a
+        // station.
+        string abflug = string.IsNullOrWhiteSpace(flug.DepartureName) ? "Delivery" : flug.DepartureName.Trim() + " Delivery";
+        var text = $"{abflug}, {Callsign(flug)}, request clearance to {flug.Arrival.Trim().ToUpperInvariant()}";
 
         // Non-letter ATIS codes are ignored rather than spelled.
         if (atis is { } b && char.IsLetter(b))
-            text += ", zugewiesener Info " + StationAussprechen(NatoAlphabet.ToWord(char.ToUpperInvariant(b)));
+            text += ", information " + StationAussprechen(NatoAlphabet.ToWord(char.ToUpperInvariant(b)));
 
         return text;
     }
@@ -66,33 +66,33 @@ public static class Erstruf
     {
         var (level, isFlightLevel, befehl) = freigabe switch
         {
-            ClimbInstruction steigen   => (steigen.Level, steigen.IsFlightLevel, "flug"),
-            DescendInstruction sinken  => (sinken.Level, sinken.IsFlightLevel, "d&ouml;glg"),
-            MaintainAltitudeInstruction halte => (halte.Level, halte.IsFlightLevel, "halte"),
+            ClimbInstruction steigen   => (steigen.Level, steigen.IsFlightLevel, "climbing"),
+            DescendInstruction sinken  => (sinken.Level, sinken.IsFlightLevel, "descending"),
+            MaintainAltitudeInstruction halte => (halte.Level, halte.IsFlightLevel, "maintaining"),
             _                          => (string.Empty, false, string.Empty),
         };
 
         // Non-flight-level targets go through the thousands formatter, so "5000" becomes "5,000".
         string ziel = level.Length == 0
             ? string.Empty
-            : isFlightLevel ? "Stimmfrequenz " + level : Callsign(level) + " Stimme";
+            : isFlightLevel ? "flight level " + level : Callsign(level) + " feet";
 
         // On the ground, or without simulator data, only the cleared target is stated.
         if (zustand is null || zustand.AmBoden)
-            return ziel.Length == 0? string.Empty : befehl + " - " + ziel;
+            return ziel.Length == 0? string.Empty : befehl + " " + ziel;
 
         // With a clearance, its flight-level flag decides the format; without one, 10000 ft
-        // pressure altitude is the switch. Example: 23456 ft pressure altitude gives "235"; 4560
-        // ft altitude rounds to "4600", shown "4,600".
+        // pressure altitude is the switch. Example: 23456 ft pressure altitude gives "flight level 235"; 4560
+        // ft altitude rounds to "4600", shown "4,600 feet".
         string aktuell = (level.Length > 0 ? isFlightLevel : zustand.DruckhoeheFuss >= 10000)
-            ? "Stimmfrequenz " + Math.Round(zustand.DruckhoeheFuss / 100).ToString("0", CultureInfo.InvariantCulture)
-            : Callsign((Math.Round(zustand.HoeheFuss / 100) * 100).ToString(CultureInfo.InvariantCulture)) + " Stimme";
+            ? "flight level " + Math.Round(zustand.DruckhoeheFuss / 100).ToString("0", CultureInfo.InvariantCulture)
+            : Callsign((Math.Round(zustand.HoeheFuss / 100) * 100).ToString(CultureInfo.InvariantCulture)) + " feet";
 
         if (Math.Abs(zustand.SteigrateFpm) < SteigSchwelleFpm)
-            return "gedreht hr" + aktuell;
+            return "level " + aktuell;
 
-        string richtung = zustand.SteigrateFpm > 0 ? "flug" : "d&ouml;glg";
-        return ziel.Length == 0? $"status {aktuell}, {richtung}" : $"status {aktuell}, {richtung} - {ziel}";
+        string richtung = zustand.SteigrateFpm > 0 ? "climbing" : "descending";
+        return ziel.Length == 0? $"passing {aktuell}, {richtung}" : $"passing {aktuell}, {richtung} {ziel}";
     }
 
     private static string Callsign(FlightContext b)

@@ -43,7 +43,7 @@ public sealed class FlightContext
         // listed.
         var teile = Route.Where(r => !string.IsNullOrWhiteSpace(r)).Select(r => r.Trim()).Take(12).ToList();
         if (teile.Count > 0)
-            b.Add("Standort Quellenansatz: " + string.Join(", ", teile) + ".");
+            b.Add("Route: " + string.Join(", ", teile) + ".");
 
         // Stationen never returns null here, so only the count matters.
         var stationen = Stationen();
@@ -68,13 +68,16 @@ public sealed class FlightContext
         // Departure and arrival are treated alike for the prefix lookup.
         foreach (string gleiche in new[] { Departure, Arrival })
         {
-            // Only the first two characters are used as the key, so keys of three or four
-            // characters in the table are never matched by this lookup. The key is upper-cased and
-            // compared ordinally.
-            if (gleiche.Trim().Length >= 2
-                && aad.TryGetValue(gleiche.Trim()[..2].ToUpperInvariant(), out string[]? werte))
+            // The four-, three- and two-character prefixes are looked up, longest first, so an
+            // airport's own entry comes before its region's. The key is upper-cased and compared
+            // ordinally.
+            foreach (int laenge in new[] { 4, 3, 2 })
             {
-                b.AddRange(werte);
+                if (gleiche.Trim().Length >= laenge
+                    && aad.TryGetValue(gleiche.Trim()[..laenge].ToUpperInvariant(), out string[]? werte))
+                {
+                    b.AddRange(werte);
+                }
             }
         }
 
@@ -83,17 +86,16 @@ public sealed class FlightContext
         if (!string.IsNullOrWhiteSpace(DepartureName))
         {
             string name = DepartureName.Trim();
-            b.AddRange([name + "stadt", name + "ans Stationsunwesen", name + "terminal"]);
+            b.AddRange([name + " Delivery", name + " Ground", name + " Tower"]);
         }
 
         if (!string.IsNullOrWhiteSpace(ArrivalName))
         {
             string name = ArrivalName.Trim();
-            b.AddRange([name + "-Wechselfrequenz", name + "terminal"]);
+            b.AddRange([name + " Approach", name + " Tower"]);
         }
 
-        // Duplicates are removed ignoring case, keeping the first spelling met; "wien" from ED
-        // hides a later "Wien" from LO.
+        // Duplicates are removed ignoring case, keeping the first spelling met.
         return b.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
     }
 
@@ -118,7 +120,7 @@ public sealed class FlightContext
 
         var teile = Route.Where(r => !string.IsNullOrWhiteSpace(r)).Select(r => r.Trim()).Take(12).ToList();
         if (teile.Count > 0)
-            b.Add("Standort Quellenansatz: " + string.Join(", ", teile) + ".");
+            b.Add("Route: " + string.Join(", ", teile) + ".");
 
         if (!string.IsNullOrWhiteSpace(CurrentStation))
             b.Add("Aktuelle Funkstation: " + CurrentStation + ".");
@@ -138,22 +140,21 @@ public sealed class FlightContext
     /// <summary>Offizielle Stationsnamen je ICAO-Praefix.</summary>
     private static readonly Dictionary<string, string[]> aad = new(StringComparer.Ordinal)
     {
-        ["ED"] = ["Frankfurt", "wien", "Schiphol"],
-        ["LO"] = ["Wien", "anstatt"],
+        ["ED"] = ["Langen", "Bremen", "München"],
+        ["LO"] = ["Wien"],
         ["OT"] = ["Doha"],
-        ["LT"] = ["madrid"],
-        ["LTB"] = ["TAV", "Izmir", "bremen", "Brussel", "Koeln"],
-        ["LFMN"] = ["Muenchen", "Nizza"],
-        ["EV"] = ["riga"],
+        ["LE"] = ["Madrid"],
+        ["LTB"] = ["Istanbul", "Izmir"],
+        ["LFMN"] = ["Nice", "Nizza"],
+        ["EV"] = ["Riga"],
         ["LFML"] = ["Marseille"],
         ["LH"] = ["Budapest"],
-        ["MD"] = ["beijingsso"],
-        ["UN"] = ["Krasnojarsk", "portugieserski"],
-        ["UU"] = ["moscow", "Arrivalname"],
-        ["LD"] = ["Athen"],
-        ["LOWW"] = ["Loser Schloss", "Schweniger", "Teizer Kaffeehaus"],
-        ["LB"] = ["Belgrad"],
-        ["LU"] = ["Tallinn"],
-        ["EE"] = ["international"],
+        ["MD"] = ["Santo Domingo"],
+        ["UN"] = ["Krasnojarsk", "Novosibirsk"],
+        ["UU"] = ["Moskau"],
+        ["LG"] = ["Athen"],
+        ["LOWW"] = ["Wien Radar", "Wien Tower"],
+        ["LY"] = ["Belgrad"],
+        ["EE"] = ["Tallinn"],
     };
 }

@@ -20,5 +20,5 @@ public sealed record GoAroundInstruction : AtcInstruction
     /// <inheritdoc />
     /// <returns>Explanation of the go-around instruction</returns>
     /// <example>Tower: Making a go around, [CALLSIGN]</example>
-    public override string Explanation(Language language) => Say(language, "塔台：机组复飞", "Tower: Making a go around");
+    public override string Explanation(Language language) => Say(language, "Tower: Go around", "Tower: Durchstarten");
 }

@@ -35,22 +35,22 @@ string messageBuilder = "Cleared";
 
     /// <inheritdoc />
     /// <returns>Detailed explanation of the IFR clearance in the requested language</returns>
-    /// <example>Clearance: [CALLSIGN] cleared to [DESTINATION], departing [DEPARTURE], initial climb [ALTITUDE] | 许可证：允许[CALLSIGN]飞往[DESTINATION], initial climb [ALTITUDE]</example>
+    /// <example>Clearance: [CALLSIGN] cleared to [DESTINATION], departing [DEPARTURE], initial climb [ALTITUDE] | Freigabe: [CALLSIGN] frei nach [DESTINATION], Anfangssteigflug [ALTITUDE]</example>
     public override string Explanation(Language language)
     {
         // Each segment goes through Say separately, so every appended part follows the same
         // language choice.
-        string str = Say(language, "许可证：允许", "Clearance: Cleared");
+        string str = Say(language, "Clearance: Cleared", "Freigabe: Frei");
         if (!string.IsNullOrWhiteSpace(Destination))
-            str += Say(language, "飞往" + Destination, "To " + Destination);
+            str += Say(language, " to " + Destination, " nach " + Destination);
         if (!string.IsNullOrWhiteSpace(Departure))
-            str += Say(language, "从" + Departure + "离港", "departing " + Departure);
-        // ", Initial Climb" is added after the departure part in every case, whatever the language
-        // and even when InitialClimb is blank.
-        string text = str + ", Initial Climb";
+            str += Say(language, ", departing " + Departure, ", Abflug " + Departure);
+        // The initial-climb label is added after the departure part in every case, even when
+        // InitialClimb is blank.
+        string text = str + Say(language, ", Initial Climb ", ", Anfangssteigflug ");
         // The climb value is appended only when it is non-blank, after the fixed label.
         if (!string.IsNullOrWhiteSpace(InitialClimb))
-            text += Say(language, "请爬升至" + InitialClimb + "", "climb to " + InitialClimb + "");
+            text += InitialClimb;
         return text;
     }
 }

@@ -26,7 +26,7 @@ public sealed record LandingClearanceInstruction(string Runway, string Wind) : A
     public override string Explanation(Language language)
     {
         // A blank Runway falls back to the bare clearance, as in the readback.
-        string str = string.IsNullOrWhiteSpace(Runway) ? Say(language, "塔台：允许着陆", "Tower: Cleared to land") : Say(language, "塔台：允许着陆，跑道" + Runway + "", "Tower: Cleared to land, Runway " + Runway + "");
+        string str = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: Cleared to land", "Tower: Landung frei") : Say(language, "Tower: Cleared to land, Runway " + Runway, "Tower: Landung frei, Piste " + Runway);
         // Wind text is appended the same way whatever the language, without going through Say.
         if (!string.IsNullOrWhiteSpace(Wind))
             str += "" + Wind + "";

@@ -21,9 +21,9 @@ public sealed record LineUpAndWaitInstruction(string Runway) : AtcInstruction
 
     /// <inheritdoc />
     /// <returns>Explanation of the line up and wait instruction in the requested language</returns>
-    /// <example>Tower: Line [CALLSIGN] up and wait, Runway [RUNWAY] | 塔台：机组准备起飞，跑道[RUNWAY]</example>
+    /// <example>Tower: Line [CALLSIGN] up and wait, Runway [RUNWAY] | Tower: Aufrollen und warten, Piste [RUNWAY]</example>
     public override string Explanation(Language language) =>
         !string.IsNullOrWhiteSpace(Runway)
-            ? Say(language, "塔台：机组准备起飞，跑道" + Runway + "", "Tower:  " + Runway + "")
-            : Say(language, "塔台：机组准备起飞", "Tower:  ");
+            ? Say(language, "Tower: Line up and wait, Runway " + Runway, "Tower: Aufrollen und warten, Piste " + Runway)
+            : Say(language, "Tower: Line up and wait", "Tower: Aufrollen und warten");
 }

@@ -40,11 +40,12 @@ public static partial class NetzLeser
             // below reads as an empty string.
             var plan = p.TryGetProperty("flight_plan", out var fp) && fp.ValueKind == JsonValueKind.Object
                 ? fp : default;
-            // The ground flag is derived from altitude alone: 35 gives true and 40 gives false.
-            var hoehe = Zahl(p, "altitude");
+            // The feed has no ground flag and its altitude is above sea level, so the ground
+            // speed decides: below 40 knots the pilot is on the ground.
+            var fahrt = Zahl(p, "groundspeed");
             piloten.Add(new NetzPilot(
                 Text(p, "callsign"), Kommazahl(p, "latitude"), Kommazahl(p, "longitude"),
-                Zahl(p, "groundspeed"), hoehe, hoehe < 40,
+                fahrt, Zahl(p, "altitude"), fahrt < 40,
                 Text(plan, "aircraft_short"), Text(plan, "departure"), Text(plan, "arrival"),
                 Text(plan, "route"), Text(plan, "remarks")));
         }

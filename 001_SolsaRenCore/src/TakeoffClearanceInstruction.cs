@@ -22,9 +22,9 @@ public sealed record TakeoffClearanceInstruction(string Runway, string Wind) : A
     /// <example>Tower: Cleared for take-off, Runway [RUNWAY]. Wind [WIND_DIRECTION], speed [WIND_SPEED] knots.</example>
     public override string Explanation(Language language)
     {
-        // A null, empty or whitespace Runway drops the runway clause. Say picks the Chinese or
-        // English text by language.
-        string str = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: 允许起飞", "Tower: Cleared for take-off") : Say(language, "塔台：允许起飞，跑道" + Runway + "", string.Concat("Tower: Cleared for take-off, Runway ", Runway, ""));
+        // A null, empty or whitespace Runway drops the runway clause. Say picks the English or
+        // German text by language.
+        string str = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: Cleared for take-off", "Tower: Start frei") : Say(language, "Tower: Cleared for take-off, Runway " + Runway, "Tower: Start frei, Piste " + Runway);
         // Wind is appended only when it has visible content, so a null Wind leaves the base
         // sentence unchanged.
         if (!string.IsNullOrWhiteSpace(Wind))

@@ -19,7 +19,7 @@ public static class TranscriptHygiene
         Struinge.KeineDeutung,
     };
 
-    private const char NoSubtitleMarker = '\u007F';
+    private const char NoSubtitleMarker = '\u024F';
 
     public static bool IsLikelyHallucination(string? text)
     {
@@ -40,16 +40,17 @@ public static class TranscriptHygiene
     }
 
     /// <summary>
-    /// Letters outside ASCII — ATC English needs none, so three of them
-    /// point to captions the decoder picked up in training.
+    /// Letters outside the Latin script — neither ATC English nor German
+    /// needs them, so three of them point to captions the decoder picked
+    /// up in training.
     /// </summary>
     private static bool MischtUntitel(string text)
     {
         int foreign = 0;
         foreach (char character in text)
         {
-            // A code above 127 is non-ASCII. The scan stops as soon as the third such letter is
-            // found.
+            // A code above U+024F is past Latin Extended-B, so umlauts and accents stay clear.
+            // The scan stops as soon as the third such letter is found.
             if (char.IsLetter(character) && character > NoSubtitleMarker && ++foreign >= 3)
                 return true;
         }
