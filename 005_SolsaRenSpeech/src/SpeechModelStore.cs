@@ -99,6 +99,6 @@ public sealed class SpeechModelStore
         using var source = File.OpenRead(archivePath);
         using var bzip = new BZip2InputStream(source);
         using var tar = TarArchive.CreateInputTarArchive(bzip, System.Text.Encoding.UTF8);
-        tar.ExtractContents(destinationDirectory, copyOutEntryAttributes: false);
+        tar.ExtractContents(destinationDirectory);
     }
 }
