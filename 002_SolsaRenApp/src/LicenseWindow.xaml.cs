@@ -97,7 +97,7 @@ public partial class LicenseWindow : Window
             var result = await _gate.CheckAsync(key, aktivieren);
             // A valid licence without this product is refused before saving the key, so it is not
             // checked again automatically at the next start.
-            if (result.IsValid && !LicenseGate.Hat(Produkt.SolsarenStandort))
+            if (result.IsValid && !LicenseGate.Hat(Produkt.STANDARD))
             {
                 Message.Text = "This licence does not include SolsaRen Standard. Write to us on Discord.";
                 return;
@@ -127,14 +127,14 @@ public partial class LicenseWindow : Window
     {
         Message.Text = result.State switch
         {
-            LicenseState.NoNetwork
+            LicenseState.ServerUnreachable
                 => result.Message + "\nCheck your internet connection and try again.",
-            LicenseState.WrongComputer
+            LicenseState.BoundToOtherDevice
                 => result.Message + "\nNo access to the other computer? Send us your key on Discord " +
                    "(discord.gg/example) and we release it.",
-            LicenseState.Released
+            LicenseState.NotActivated
                 => "This computer was released from your licence. Press \"Check and start\" to activate it again.",
-            LicenseState.UnknownKey
+            LicenseState.Unknown
                 => result.Message + "\nLost your key? lizenz.example/schluessel sends it again. Not bought yet? See the link below.",
             _ => result.Message
         };

@@ -7,7 +7,7 @@ namespace SolsaRen.Licensing;
 /// <summary>
 /// HTTP-Client gegen den SolsaRen-Lizenzserver. Hält nur einen HttpClient.
 /// Netzwerk- und Protokollfehler werden in <see cref="LicenseState.ServerUnreachable"/>
-/// übersetzt; der Aufrufer (<see cref="LicenseService"/>) entscheidet über Cache & Kulanz.
+/// übersetzt; der Aufrufer (<c>LicenseGate</c> im Programm) entscheidet über Cache & Kulanz.
 /// </summary>
 public sealed class LicenseClient : IDisposable
 {

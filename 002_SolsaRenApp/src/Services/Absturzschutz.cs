@@ -48,7 +48,7 @@ public static class Absturzschutz
                 return gewaehlt;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
-        return SpeechBackend.Auto; // kein Wunsch gespeichert: die Standardwahl
+        return SpeechBackend.Automatic; // kein Wunsch gespeichert: die Standardwahl
     }
 
     // Vor dem Einlesen: die Marke hält fest, welche Rechenart gerade läuft.

@@ -78,6 +78,20 @@ public sealed class Einstellungen
     public bool StreamOverlay { get; set; }
     public bool AnrufAlarm    { get; set; }
 
+    /// <summary>Liest die Einstellungen aus derselben Datei wie <see cref="Speichern"/>; fehlt sie oder ist sie kaputt, gelten die Vorgaben.</summary>
+    public static Einstellungen Laden(string? pfad = null)
+    {
+        try
+        {
+            var datei = pfad ?? StandardPfad;
+            return File.Exists(datei) ? JsonSerializer.Deserialize<Einstellungen>(File.ReadAllText(datei), Format) ?? new() : new();
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or JsonException)
+        {
+            return new();
+        }
+    }
+
     /// <summary>Schreibt die Einstellungen; Fehler beim Schreiben werden still übergangen.</summary>
     public void Speichern(string? pfad = null)
     {

@@ -11,6 +11,6 @@ internal static class Lizenzwache
     /// <summary>
     /// Both checks read the same stored token and differ only in the product they ask about.
     /// </summary>
-    public static bool DarfLive() => Lizenzpruefung.Erlaubt(LicenseGate.TokenPfad, Produkt.Live, "<LICENSE_VERIFICATION_KEY>");
-    public static bool DarfAcademy() => Lizenzpruefung.Erlaubt(LicenseGate.TokenPfad, Produkt.Academy, "<LICENSE_VERIFICATION_KEY>");
+    public static bool DarfLive() => Lizenzpruefung.Erlaubt(LicenseGate.TokenPfad, Produkt.STANDARD);
+    public static bool DarfAcademy() => Lizenzpruefung.Erlaubt(LicenseGate.TokenPfad, Produkt.ACADEMY);
 }

@@ -10,8 +10,8 @@ namespace SolsaRen.App.Services;
 /// </summary>
 public sealed class NetzDienst : IDisposable
 {
-    public const string VatsimAdresse = "https://data.vatsim.net/v3/vatsim-data.json";
-    public const string IvaoAdresse = "https://api.ivao.aero/v2/tracker/whazzup";
+    public static string VatsimAdresse { get; set; } = "https://data.vatsim.net/v3/vatsim-data.json";
+    public static string IvaoAdresse { get; set; } = "https://api.ivao.aero/v2/tracker/whazzup";
 
     private readonly HttpClient _http;
 

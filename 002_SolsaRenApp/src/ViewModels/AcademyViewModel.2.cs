@@ -90,7 +90,7 @@ public sealed partial class AcademyViewModel : ObservableObject, IDisposable
 
     public string Gewinn { get; private set; } = string.Empty;
 
-    public bool HatAcademy => LicenseGate.Hat(Produkt.Academy);
+    public bool HatAcademy => LicenseGate.Hat(Produkt.ACADEMY);
     public bool IstGesperrt => !HatAcademy;
 
     /// <summary>Szenario-Dateien, die nicht gelesen oder gedeutet werden konnten. Sie stehen nie stillschweigend in der Auswahl.</summary>
@@ -162,7 +162,7 @@ public sealed partial class AcademyViewModel : ObservableObject, IDisposable
     /// Station name and frequency are looked up by the step's station key in the current
     /// assignment.
     /// </summary>
-    public string Funkstelle => AktuellerSchritt is not { } s || _szenario is null || _belegung is null ? string.Empty : $"{_belegung[$"station.{s.Station}"].Anzeige} · {_belegung[$"freq.{s.Station}"].Anzeige}";
+    public string Funkstelle => AktuellerSchritt is not { } s || _szenario is null || _belegung is null ? string.Empty : $"{_belegung[$"FS_{s.Station}"].Anzeige} · {_belegung[$"FREQ_{s.Station}"].Anzeige}";
     public string LotsenText => AktuellerSchritt is not { } s || _belegung is null ? string.Empty : Vorlage.Anzeige(s.Atc, _belegung);
     public string Hinweis => AktuellerSchritt?.Hint?.In(SolsaRen.Core.Texts.Current.Language) ?? string.Empty;
     public string Anweisung => Zustand switch

@@ -28,8 +28,8 @@ namespace SolsaRen.App.ViewModels
         }
 
         public static IReadOnlyList<ProduktZeile> Produkte(BerechtigungsDaten daten, DateTime jetzt) =>
-            [ Zeile(daten, Produkt.Standard, Texts.Current["ProduktStandard"], jetzt),
-              Zeile(daten, Produkt.Academy,  Texts.Current["ProduktAcademy"],  jetzt) ];
+            [ Zeile(daten, Produkt.STANDARD, Texts.Current["ProduktStandard"], jetzt),
+              Zeile(daten, Produkt.ACADEMY,  Texts.Current["ProduktAcademy"],  jetzt) ];
 
         private static ProduktZeile Zeile(BerechtigungsDaten daten, Produkt produkt,
                                           string name, DateTime jetzt)
@@ -45,7 +45,7 @@ namespace SolsaRen.App.ViewModels
             // With no right at all only Academy offers an upgrade; Standard never does.
             if (rechte.Count == 0)
                 return new ProduktZeile(name, Texts.Current["RechtFehlt"], false,
-                                        produkt == Produkt.Academy);
+                                        produkt == Produkt.ACADEMY);
 
             // Overlapping rights extend each other: the latest end date counts. This relies on
             // every non-lifetime right carrying ExpiresAt; one without it throws here.
@@ -53,15 +53,15 @@ namespace SolsaRen.App.ViewModels
             // An end date equal to jetzt already counts as expired.
             return endet > jetzt
                 ? new ProduktZeile(name, string.Format(Texts.Current["RechtBis"], Datum(endet)),
-                                   true, produkt == Produkt.Academy)
+                                   true, produkt == Produkt.ACADEMY)
                 : new ProduktZeile(name, string.Format(Texts.Current["RechtAbgelaufen"], Datum(endet)),
-                                   false, produkt == Produkt.Academy);
+                                   false, produkt == Produkt.ACADEMY);
         }
 
         /// <summary>Hinweis auf einen nahenden Ablauf – leer, solange die Academy noch mehrere Tage reicht.</summary>
         public static string Erinnerung(BerechtigungsDaten daten, DateTime jetzt)
         {
-            DateTime? endet = daten?.ExpiryOf(Produkt.Academy, jetzt);
+            DateTime? endet = daten?.ExpiryOf(Produkt.ACADEMY, jetzt);
             // The reminder shows once the rest is at most ErinnerungTage: ending in exactly 3 days
             // shows it, ending in 3 days and 1 minute leaves it empty.
             if (endet == null || endet.Value - jetzt > TimeSpan.FromDays(ErinnerungTage))

@@ -1182,6 +1182,9 @@ public sealed class MainViewModel : ObservableObject
         OnPropertyChanged(nameof(OfflineHinweis));
         OnPropertyChanged(nameof(PassErinnerung));
         OnPropertyChanged(nameof(LicenseKeyShown));
+        OnPropertyChanged(nameof(HasUpdate));
+        OnPropertyChanged(nameof(UpdateHinweis));
+        OnPropertyChanged(nameof(UpdateBandText));
     }
 
     private async Task RedeemAsync()
