@@ -18,7 +18,7 @@ public static class Aktualisierer
         new() { Timeout = TimeSpan.FromMinutes(10) };
 
     /// <summary>Die EXE, in der dieser Prozess läuft (<c>SolsaRen.App.exe</c> bzw. <c>SolsaRen.exe</c>).</summary>
-    private static string? Programm => Environment.ProcessPath;
+    internal static string? Programm { get; set; } = Environment.ProcessPath;
 
     /// <summary>Im verschmolzenen Paket heißt das Programm <c>SolsaRen.exe</c>.</summary>
     private const string NameImPaket = "SolsaRen.exe";

@@ -81,7 +81,8 @@ public sealed class LicenseGate(Uri serverAddress, TimeSpan? timeout = null)
             else if (antwort.State != LicenseState.Valid)
             {
                 // A definite refusal ends the stored entitlement.
-                File.Delete(TokenPfad);
+                if (File.Exists(TokenPfad))
+                    File.Delete(TokenPfad);
                 Aktuell = null;
             }
             else
