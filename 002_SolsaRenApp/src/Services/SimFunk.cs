@@ -33,7 +33,16 @@ public static class SimFunk
         {
             using (prozess)
             {
-                var name = prozess.ProcessName;
+                string name;
+                try
+                {
+                    name = prozess.ProcessName;
+                }
+                catch (InvalidOperationException)
+                {
+                    // The process ended while the list was read.
+                    continue;
+                }
                 if (name.StartsWith("FlightSimulator", StringComparison.OrdinalIgnoreCase))
                     return SimArt.Msfs;
                 if (name.StartsWith("X-Plane", StringComparison.OrdinalIgnoreCase))
