@@ -26,19 +26,20 @@ public sealed class SystemAudioCapture(string? deviceId) : IAudioCapture
 
         // Null means the system's default output device.
         using var geraete = new MMDeviceEnumerator();
-        _capture = deviceId is null ? new WasapiLoopbackCapture() : new WasapiLoopbackCapture(geraete.GetDevice(deviceId));
-        _capture.DataAvailable += (_, e) =>
+        var capture = deviceId is null ? new WasapiLoopbackCapture() : new WasapiLoopbackCapture(geraete.GetDevice(deviceId));
+        _capture = capture;
+        capture.DataAvailable += (_, e) =>
         {
-            var pcm = Wandle(e.Buffer, e.BytesRecorded, _capture.WaveFormat);
+            var pcm = Wandle(e.Buffer, e.BytesRecorded, capture.WaveFormat);
             if (pcm.Length > 0)
                 DataAvailable?.Invoke(this, new AudioDataEventArgs(pcm, pcm.Length));
         };
-        _capture.RecordingStopped += (_, e) =>
+        capture.RecordingStopped += (_, e) =>
         {
             if (e.Exception is not null)
                 Faulted?.Invoke(this, e.Exception);
         };
-        _capture.StartRecording();
+        capture.StartRecording();
     }
 
     public void Stop()
