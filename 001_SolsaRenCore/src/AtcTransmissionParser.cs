@@ -45,10 +45,10 @@ public sealed class AtcTransmissionParser
 
   /// <summary>
   /// The level of a climb, descent or maintain: three digits as a flight level (not followed by
-  /// feet or knots), otherwise an altitude in feet.
+  /// feet or knots), otherwise an altitude in feet (not followed by knots).
   /// </summary>
   private const string _levelPat =
-    @"(?:(?:flight\s+level\s+|fl\s+|level\s+)?(?<fl>\d{3})(?!\s*(?:feet|knots|kt)\b)|(?:altitude\s+)?(?<freeText>\d{3,5})(?:\s+feet)?)\b";
+    @"(?:(?:flight\s+level\s+|fl\s+|level\s+)?(?<fl>\d{3})(?!\s*(?:feet|knots|kt)\b)|(?:altitude\s+)?(?<freeText>\d{3,5})(?!\s*(?:knots|kt)\b)(?:\s+feet)?)\b";
 
   // ── Location patterns ───────────────────────────────────────────────────────
 
@@ -66,7 +66,7 @@ public sealed class AtcTransmissionParser
   /// concurrent Parse calls.
   /// </summary>
   private static readonly Regex _climbRe = new(
-    @"\b(?:climb|maintain|continue\s+climb(?:ing)?)\s+" + _levelPat,
+    @"\b(?:climb|continue\s+climb(?:ing)?)\s+" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _descendRe = new(
