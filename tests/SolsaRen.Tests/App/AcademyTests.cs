@@ -39,6 +39,8 @@ public class AcademyTests
         var leer = Bewertung.Bewerte(schritt.Readback, belegung, "");
 
         Assert.StartsWith("DLH123, cleared to Munich via ", lotse);
+        Assert.Contains($"climb {belegung["ALT"].Anzeige}, squawk", lotse);
+        Assert.StartsWith("Lufthansa", new Belegung(szenario, "", new Random(3))["CALLSIGN"].Gesprochen);
         Assert.Equal("Frankfurt Delivery · 121.9", $"{belegung["FS_DEL"].Anzeige} · {belegung["FREQ_DEL"].Anzeige}");
         Assert.Equal(100, richtig.Gesamt);
         Assert.InRange(teilweise.Gesamt, 1, Ergebnis.Bestanden - 1);
