@@ -33,6 +33,8 @@ public static class FlugKarte
     {
         var sprache = Texts.Current.Language;
         var b = daten.Bilanz;
+        var funkzeit = b.Funkzeit.TotalMinutes < 1 ? "less than a minute"
+            : b.Funkzeit.TotalHours < 1 ? $"{(int)b.Funkzeit.TotalMinutes} minutes" : $"{(int)b.Funkzeit.TotalHours} hours and {b.Funkzeit.Minutes:00} minutes";
         zeichnung.DrawRectangle(new SolidColorBrush(Color.FromRgb(0x12, 0x1A, 0x2B)), null, new Rect(0, 0, breite, hoehe));
         var y = hoehe * 0.1;
         Zeile(zeichnung, daten.Rufzeichen, breite, ref y, hoehe * 0.12, Brushes.White);
@@ -42,7 +44,7 @@ public static class FlugKarte
         foreach (var text in new[]
         {
             Texts.Pick(sprache, $"{b.SpruecheAnUns} calls for us, {b.Anweisungen} instructions", $"{b.SpruecheAnUns} Sprüche an uns, {b.Anweisungen} Anweisungen"),
-            Texts.Pick(sprache, $"{b.Frequenzen} frequencies, radio time {b.FunkzeitText}", $"{b.Frequenzen} Frequenzen, Funkzeit {b.FunkzeitText}"),
+            Texts.Pick(sprache, $"{b.Frequenzen} frequencies, radio time {funkzeit}", $"{b.Frequenzen} Frequenzen, Funkzeit {b.FunkzeitText}"),
             b.ReadbackProzent is { } prozent
                 ? Texts.Pick(sprache, $"Readbacks: {prozent} % in {b.GepruefteReadbacks} checked", $"Readbacks: {prozent} % bei {b.GepruefteReadbacks} geprüften")
                 : Texts.Pick(sprache, "Readbacks: not checked", "Readbacks: nicht geprüft"),
