@@ -66,15 +66,15 @@ public sealed class AtcTransmissionParser
   /// concurrent Parse calls.
   /// </summary>
   private static readonly Regex _climbRe = new(
-    @"\b(?:climb|continue\s+climb(?:ing)?)\s+" + _levelPat,
+    @"\b(?:climb|continue\s+climb(?:ing)?)\s+(?:and\s+maintain\s+)?" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _descendRe = new(
-    @"\bdescend\s+" + _levelPat,
+    @"\bdescend\s+(?:and\s+maintain\s+)?" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _maintainRe = new(
-    @"\bmaintain\s+" + _levelPat,
+    @"(?<!\b(?:climb|descend)\s+and\s+)\bmaintain\s+" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _headingRe = new(

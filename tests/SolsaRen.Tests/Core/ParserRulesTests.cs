@@ -22,6 +22,8 @@ public class ParserRulesTests
     [InlineData("DLH123 climb flight level 350", "Steigen FL350")]
     [InlineData("DLH123 maintain flight level 240", "Halten FL240")]
     [InlineData("DLH123 maintain 200 knots", "Geschwindigkeit 200kts")]
+    [InlineData("Lufthansa one two three, climb and maintain flight level 240", "Steigen FL240")]
+    [InlineData("Lufthansa one two three, descend and maintain 4000 feet", "Sinken auf 4000ft")]
     [InlineData("DLH123 hold short runway 18", "HOLD SHORT runway 18")]
     [InlineData("DLH123 taxi via alpha to stand 12", "TAXI TO stand 12 VIA A")]
     [InlineData("DLH123 you are cleared to EDDM climb 5000", "Cleared to EDDM CLIMB 5000, Steigen auf 5000ft")]
