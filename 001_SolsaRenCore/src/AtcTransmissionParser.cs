@@ -74,7 +74,7 @@ public sealed class AtcTransmissionParser
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _maintainRe = new(
-    @"(?<!\b(?:climb|descend)\s+and\s+)\bmaintain\s+" + _levelPat,
+    @"(?<!\b(?:climb(?:ing)?|descend)\s+and\s+)\bmaintain\s+" + _levelPat,
     RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
   private static readonly Regex _headingRe = new(
