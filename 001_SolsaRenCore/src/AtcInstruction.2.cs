@@ -115,16 +115,15 @@ public sealed record TaxiInstruction(string Destination, string Route, string Ho
         {
             prefix = prefix + " TO " + Destination;
         }
-        // The readback puts the holding point before the route, so Destination "A", Route "B",
-        // HoldingPoint "C" reads "TAXI TO A VIA C VIA B". The explanation appends Route first,
-        // giving "Via B Via C".
-        if (!string.IsNullOrWhiteSpace(HoldingPoint))
-        {
-            prefix = prefix + " VIA " + HoldingPoint;
-        }
+        // The readback puts the route before the holding point, as the explanation does, so
+        // Destination "A", Route "B", HoldingPoint "C" reads "TAXI TO A VIA B VIA C".
         if (!string.IsNullOrWhiteSpace(Route))
         {
             prefix = prefix + " VIA " + Route;
+        }
+        if (!string.IsNullOrWhiteSpace(HoldingPoint))
+        {
+            prefix = prefix + " VIA " + HoldingPoint;
         }
         return prefix;
     }

@@ -30,9 +30,10 @@ public static partial class AtcPhraseCorrector
 
     /// <summary>
     /// Takes one to three digit tokens after "decimal". Commas and spaces between them are consumed
-    /// too, so the rejoined output uses single spaces only.
+    /// too, so the rejoined output uses single spaces only; those after the last token stay, so the
+    /// next word keeps its space.
     /// </summary>
-    [GeneratedRegex(@"(?<vor>\bdecimal\s+)(?:(?<teil>for|fore|to|too|won|von|bon|bond|ate|free|fiver|\d|one|two|three|four|five|six|seven|eight|nine|niner|zero|tree|fife)\b[\s,]*){1,3}", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"(?<vor>\bdecimal\s+)(?:(?<teil>for|fore|to|too|won|von|bon|bond|ate|free|fiver|\d|one|two|three|four|five|six|seven|eight|nine|niner|zero|tree|fife)\b[\s,]*){1,3}(?<=\w)", RegexOptions.IgnoreCase)]
     private static partial Regex DezimalNachDreiStellen();
 
     /// <summary>

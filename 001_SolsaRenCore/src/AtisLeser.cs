@@ -172,7 +172,7 @@ public static partial class AtisLeser {
 		}
 	}
 
-	[GeneratedRegex(@"\b(?:(?<ort>[a-z]+)\s+)?(?:arrival\s+|departure\s+)?(?:atis\s+)?information\s+(?<k>[a-z]+)\b")]
+	[GeneratedRegex(@"\b(?:(?<ort>(?!(?:arrival|departure|atis)\b)[a-z]+)\s+)?(?:arrival\s+|departure\s+)?(?:atis\s+)?information\s+(?<k>[a-z]+)\b")]
 	private static partial Regex ATISInformation();
 
 	[GeneratedRegex(@"\bqnh\s+(?<q>\d{3,4})\b")]

@@ -29,7 +29,7 @@ public sealed record NetzStand(
         if (string.IsNullOrWhiteSpace(icao)) return null;
         var hier = Atis.Where(a => string.Equals(a.Flughafen, icao.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
         // die passende Kennung zuerst, sonst irgendein ATIS des Platzes
-        var eigener = ankunft ? "Off" : "Dep";
+        var eigener = ankunft ? "Arr" : "Dep";
         // A callsign containing the preferred tag comes first, then any broadcast of the airport.
         // The result is null only when the airport has none.
         return hier.FirstOrDefault(a => a.Callsign.Contains(eigener, StringComparison.OrdinalIgnoreCase))

@@ -82,11 +82,11 @@ public static class SimbriefLeser
 
         foreach (JsonElement einer in eintraege)
         {
-            // The procedure name is added before the fix's own ident, so it appears ahead of the
-            // waypoints it covers.
+            // The procedure name, which the fix carries as its airway, is added before the fix's own
+            // ident, so it appears ahead of the waypoints it covers.
             if (Text(einer, "is_sid_star") == Struinge.SichOeffnen)
             {
-                string? verfahren = Ausweisung(Text(einer, "ident"));
+                string? verfahren = Ausweisung(Text(einer, "via_airway"));
                 if (verfahren is not null) hinzu(verfahren);
             }
 

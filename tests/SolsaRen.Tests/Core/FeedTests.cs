@@ -15,6 +15,7 @@ public class FeedTests
         Assert.Equal(("119.900", NetzLotsenTyp.Tower), (stand.Lotsen[0].Frequenz, stand.Lotsen[0].Typ));
         var atis = stand.AtisFuer("EDDF")!;
         Assert.Equal(('C', "1013", "25C/25L", "EDDF_ATIS"), (atis.Kennung, atis.Qnh, atis.Pisten, atis.Callsign));
+        Assert.Equal("EDDF_ARR_ATIS", stand.AtisFuer("EDDF", ankunft: true)!.Callsign);
     }
 
     [Fact]
@@ -67,7 +68,8 @@ public class FeedTests
     {
         var atis = AtisLeser.Lies("Frankfurt information C runway 25C QNH 1013")!;
 
-        Assert.Equal(('C', "1013"), (atis.Kennung, atis.Qnh));
+        Assert.Equal(('C', "1013", "Frankfurt"), (atis.Kennung, atis.Qnh, atis.Station));
+        Assert.Equal("", AtisLeser.Lies("arrival atis information bravo runway 25 qnh 1013")!.Station);
         Assert.Null(AtisLeser.Lies("Frankfurt information C"));
         Assert.Null(AtisLeser.Lies(null));
     }
