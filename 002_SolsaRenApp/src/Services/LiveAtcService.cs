@@ -288,13 +288,15 @@ public sealed class LiveAtcService : IDisposable
         _capture = null;
 
         // A transmission still in progress is flushed into the queue before the worker is
-        // cancelled.
+        // cancelled; what the worker has not taken by then is dropped below, so it does not reach
+        // the next session.
         _segmenter.Flush();
         _cancellation?.Cancel();
         // The worker gets up to three seconds to finish; errors from cancellation are swallowed.
         try { _worker?.Wait(TimeSpan.FromSeconds(3)); }
         catch (AggregateException) { }
         _worker = null;
+        while (_queue.Reader.TryRead(out _)) { }
         _cancellation?.Dispose();
         _cancellation = null;
 

@@ -57,7 +57,9 @@ public sealed class SzenarioKatalog
                 // system order.
                 foreach (var datei in Directory.GetFiles(ordner, "*.json").OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
                 {
-                    Uebernimm(Path.GetFileName(datei), File.ReadAllText(datei), nachIcao, fehler);
+                    // A file that can't be read is reported and the ones after it still load.
+                    try { Uebernimm(Path.GetFileName(datei), File.ReadAllText(datei), nachIcao, fehler); }
+                    catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { fehler.Add($"{datei}: {ex.Message}"); }
                 }
             }
         }

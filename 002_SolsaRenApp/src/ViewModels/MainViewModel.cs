@@ -1765,8 +1765,9 @@ public sealed class MainViewModel : ObservableObject
     private (LiveTransmission Spruch, string? Hinweis) GleicheFrequenzAb(LiveTransmission spruch)
     {
         // Without a network snapshot or any relevant controllers there is nothing to match
-        // against.
-        if (_netzRelevant.Count == 0 || _netzStand is null)
+        // against. The snapshot is read once, as the UI thread may clear it meanwhile.
+        var stand = _netzStand;
+        if (_netzRelevant.Count == 0 || stand is null)
             return (spruch, null);
 
         string? hinweis = null;
@@ -1779,7 +1780,7 @@ public sealed class MainViewModel : ObservableObject
             string abgeglichen = NetzAuswertung.Abgleichen(wechsel.Frequency, _netzRelevant);
             if (abgeglichen == wechsel.Frequency)
                 return anweisung;
-            hinweis = Texts.Fill("NetzFrequenzKorrigiert", NetzName(_netzStand.Netz), wechsel.Frequency, abgeglichen);
+            hinweis = Texts.Fill("NetzFrequenzKorrigiert", NetzName(stand.Netz), wechsel.Frequency, abgeglichen);
             return wechsel with { Frequency = abgeglichen };
         }).ToList();
 
