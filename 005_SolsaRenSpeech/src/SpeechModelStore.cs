@@ -67,6 +67,9 @@ public sealed class SpeechModelStore
         {
             if (File.Exists(temp))
                 File.Delete(temp);
+            // A partly extracted model folder goes too, so the next start downloads it again.
+            if (model.IsArchive && System.IO.Directory.Exists(target))
+                System.IO.Directory.Delete(target, true);
             throw;
         }
     }

@@ -74,15 +74,21 @@ public sealed class SpeechModelTests : IDisposable
     public async Task Failed_or_wrong_download_leaves_no_model()
     {
         _server.Serve("/wrong.tar.bz2", TarBz2(("other/tokens.txt", "a 0")));
+        var zufall = new Random(1);
+        var gross = TarBz2(("parakeet-cut/tokens.txt", new string(Enumerable.Range(0, 2_000_000).Select(_ => (char)('a' + zufall.Next(26))).ToArray())));
+        _server.Serve("/cut.tar.bz2", gross[..(gross.Length / 2)]);
         var store = new SpeechModelStore(_ordner);
         var fehlt = Modell("missing.bin", false, "ggml-missing.bin");
         var falsch = Modell("wrong.tar.bz2", true, "parakeet-test");
+        var abgebrochen = Modell("cut.tar.bz2", true, "parakeet-cut");
 
         await Assert.ThrowsAsync<HttpRequestException>(() => store.EnsureAvailableAsync(fehlt));
         await Assert.ThrowsAsync<InvalidOperationException>(() => store.EnsureAvailableAsync(falsch));
+        await Assert.ThrowsAnyAsync<IOException>(() => store.EnsureAvailableAsync(abgebrochen));
 
         Assert.False(store.IsAvailable(fehlt));
         Assert.False(store.IsAvailable(falsch));
+        Assert.False(store.IsAvailable(abgebrochen));
         Assert.Empty(Directory.GetFiles(_ordner, "*.download"));
     }
 
