@@ -74,6 +74,10 @@ public static class AudioRenderDevices
                 {
                     // Ein kaputter Eintrag verdeckt nicht die anderen.
                 }
+                finally
+                {
+                    geraet.Dispose();
+                }
 
             // Default device first, then names case-insensitively, so the order does not depend on
             // enumeration order.

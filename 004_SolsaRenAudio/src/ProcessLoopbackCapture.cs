@@ -174,8 +174,9 @@ public sealed class ProcessLoopbackCapture : IAudioCapture, IDisposable
             while (true)
             {
                 int hresult = captureClient.GetNextPacketSize(out uint packetFrames);
-                // Zero frames also end the inner loop, so no empty GetBuffer call is made.
-                if (hresult == AUDCLNT_S_BUFFER_EMPTY || packetFrames == 0)
+                // Zero frames on success also end the inner loop, so no empty GetBuffer call is
+                // made; a failure code is thrown below whatever the frame count.
+                if (hresult == AUDCLNT_S_BUFFER_EMPTY || (hresult >= 0 && packetFrames == 0))
                     break;
                 Marshal.ThrowExceptionForHR(hresult);
 
