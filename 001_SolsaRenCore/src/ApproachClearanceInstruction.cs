@@ -21,10 +21,10 @@ public sealed record ApproachClearanceInstruction(string ApproachType, string Ru
     {
         // A blank ApproachType is replaced by a fixed phrase, so the readback still names an
         // approach.
-        string str = string.IsNullOrWhiteSpace(ApproachType) ? "approach" : ApproachType + " approach";
+        string approach = string.IsNullOrWhiteSpace(ApproachType) ? "approach" : ApproachType + " approach";
         // ApproachType "ILS" with Runway "25L" gives "Cleared ILS approach, Runway 25L". With a
         // blank Runway, the text stops after the approach.
-        return !string.IsNullOrWhiteSpace(Runway) ? "Cleared " + str + ", Runway " + Runway : "Cleared " + str;
+        return !string.IsNullOrWhiteSpace(Runway) ? "Cleared " + approach + ", Runway " + Runway : "Cleared " + approach;
     }
 
     /// <inheritdoc />
@@ -34,9 +34,9 @@ public sealed record ApproachClearanceInstruction(string ApproachType, string Ru
     {
         // This value feeds only the German text. It falls back to "Radar" when ApproachType is
         // blank.
-        string str = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : ApproachType + "-Anflug freigegeben";
+        string german = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : ApproachType + "-Anflug freigegeben";
         // This is the English counterpart of the value above, with the same "Radar" fallback.
-        string content = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : "Cleared " + ApproachType + " approach";
-        return !string.IsNullOrWhiteSpace(Runway) ? Say(language, $"Arrival: {content}, runway {Runway}", $"Anflug: {str}, Piste {Runway}") : Say(language, $"Arrival: {content}", $"Anflug: {str}");
+        string english = string.IsNullOrWhiteSpace(ApproachType) ? "Radar" : "Cleared " + ApproachType + " approach";
+        return !string.IsNullOrWhiteSpace(Runway) ? Say(language, $"Arrival: {english}, runway {Runway}", $"Anflug: {german}, Piste {Runway}") : Say(language, $"Arrival: {english}", $"Anflug: {german}");
     }
 }

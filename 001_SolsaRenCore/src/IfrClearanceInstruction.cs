@@ -18,19 +18,19 @@ public sealed record IfrClearanceInstruction(string Destination, string Departur
     /// <example>Cleared to [DESTINATION], departing [DEPARTURE], initial climb [ALTITUDE]</example>
     public override string Readback()
     {
-// The parts are appended in a fixed order: destination, departure, then climb. Each one is skipped
-// when blank. "EGLL", "LFPG", "FL50" gives "Cleared to EGLL departing LFPG, Initial Climb FL50".
-string messageBuilder = "Cleared";
+        // The parts are appended in a fixed order: destination, departure, then climb. Each one is skipped
+        // when blank. "EGLL", "LFPG", "FL50" gives "Cleared to EGLL departing LFPG, Initial Climb FL50".
+        string text = "Cleared";
         if (!string.IsNullOrWhiteSpace(Destination))
-            messageBuilder += " to " + Destination;
+            text += " to " + Destination;
         // The "Initial Climb" label is added only when a departure is given, so a blank Departure
         // leaves the climb value without its label.
         if (!string.IsNullOrWhiteSpace(Departure))
-            messageBuilder += " departing " + Departure + ", Initial Climb";
+            text += " departing " + Departure + ", Initial Climb";
         if (!string.IsNullOrWhiteSpace(InitialClimb))
-            messageBuilder += " " + InitialClimb;
+            text += " " + InitialClimb;
         // If every field is blank, the result is just "Cleared".
-        return messageBuilder;
+        return text;
     }
 
     /// <inheritdoc />
@@ -40,14 +40,14 @@ string messageBuilder = "Cleared";
     {
         // Each segment goes through Say separately, so every appended part follows the same
         // language choice.
-        string str = Say(language, "Clearance: Cleared", "Freigabe: Frei");
+        string text = Say(language, "Clearance: Cleared", "Freigabe: Frei");
         if (!string.IsNullOrWhiteSpace(Destination))
-            str += Say(language, " to " + Destination, " nach " + Destination);
+            text += Say(language, " to " + Destination, " nach " + Destination);
         if (!string.IsNullOrWhiteSpace(Departure))
-            str += Say(language, ", departing " + Departure, ", Abflug " + Departure);
+            text += Say(language, ", departing " + Departure, ", Abflug " + Departure);
         // The initial-climb label is added after the departure part in every case, even when
         // InitialClimb is blank.
-        string text = str + Say(language, ", Initial Climb ", ", Anfangssteigflug ");
+        text += Say(language, ", Initial Climb ", ", Anfangssteigflug ");
         // The climb value is appended only when it is non-blank, after the fixed label.
         if (!string.IsNullOrWhiteSpace(InitialClimb))
             text += InitialClimb;

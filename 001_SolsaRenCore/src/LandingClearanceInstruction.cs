@@ -26,10 +26,10 @@ public sealed record LandingClearanceInstruction(string Runway, string Wind) : A
     public override string Explanation(Language language)
     {
         // A blank Runway falls back to the bare clearance, as in the readback.
-        string str = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: Cleared to land", "Tower: Landung frei") : Say(language, "Tower: Cleared to land, Runway " + Runway, "Tower: Landung frei, Piste " + Runway);
+        string text = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: Cleared to land", "Tower: Landung frei") : Say(language, "Tower: Cleared to land, Runway " + Runway, "Tower: Landung frei, Piste " + Runway);
         // Wind text is appended the same way whatever the language, without going through Say.
         if (!string.IsNullOrWhiteSpace(Wind))
-            str += "" + Wind + "";
-        return str;
+            text += Wind;
+        return text;
     }
 }

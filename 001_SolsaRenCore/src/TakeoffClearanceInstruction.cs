@@ -24,12 +24,12 @@ public sealed record TakeoffClearanceInstruction(string Runway, string Wind) : A
     {
         // A null, empty or whitespace Runway drops the runway clause. Say picks the English or
         // German text by language.
-        string str = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: Cleared for take-off", "Tower: Start frei") : Say(language, "Tower: Cleared for take-off, Runway " + Runway, "Tower: Start frei, Piste " + Runway);
+        string text = string.IsNullOrWhiteSpace(Runway) ? Say(language, "Tower: Cleared for take-off", "Tower: Start frei") : Say(language, "Tower: Cleared for take-off, Runway " + Runway, "Tower: Start frei, Piste " + Runway);
         // Wind is appended only when it has visible content, so a null Wind leaves the base
         // sentence unchanged.
         if (!string.IsNullOrWhiteSpace(Wind))
-            str += Say(language, "" + Wind + "", "" + Wind + "");
+            text += Say(language, Wind, Wind);
         // The result always starts with the tower clause, and any wind text follows it.
-        return str;
+        return text;
     }
 }

@@ -13,8 +13,8 @@ public static partial class Vorlage
     /// Only letters, digits, underscore and dot are allowed inside the braces, so "{ Piste }" or an
     /// empty "{}" stays plain text.
     /// </summary>
-    [System.Text.RegularExpressions.GeneratedRegex("\\{([A-Za-z0-9_.]+)\\}")]
-    private static partial global::System.Text.RegularExpressions.Regex PlatzhalterRegex();
+    [GeneratedRegex("\\{([A-Za-z0-9_.]+)\\}")]
+    private static partial Regex PlatzhalterRegex();
 
     /// <summary>
     /// Alle in der Vorlage vorkommenden Platzhalter in Reihenfolge ihres
@@ -33,7 +33,7 @@ public static partial class Vorlage
     {
         List<VorlagenTeil> teile = new List<VorlagenTeil>();
         int ende = 0;
-        foreach (System.Text.RegularExpressions.Match treffer in PlatzhalterRegex().Matches(vorlage))
+        foreach (Match treffer in PlatzhalterRegex().Matches(vorlage))
         {
             // Adjacent placeholders or one at the very start leave no text between them, so no
             // empty text part is added.

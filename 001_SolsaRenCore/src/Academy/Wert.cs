@@ -23,7 +23,7 @@ public static class Aussprache
         "squawk" => new Wert(roh, ZiffernEinzeln(roh), true),
         "gate"   => new Wert(roh, Buchstabiert(roh, " "), true),
         "kennung" => new Wert(roh, Buchstabiert(roh, " "), true),
-        "uhrzeit" => new Wert(Dreistellig(roh), ZiffernEinzeln(roh), true),
+        "uhrzeit" => new Wert(Uhrzeit(roh), ZiffernEinzeln(roh), true),
         "windvektor" => new SlashValue(roh).ToSpoken(),
         _        => new Wert(roh, roh, typ.Equals("info", StringComparison.OrdinalIgnoreCase)),
     };
@@ -33,7 +33,7 @@ public static class Aussprache
     /// A four-digit time becomes "14 Hundert 30" for "1430". Any other length is returned
     /// unchanged.
     /// </summary>
-    private static string Dreistellig(string z)
+    private static string Uhrzeit(string z)
     {
         var digits = new string(z.Where(char.IsAsciiDigit).ToArray());
         return digits.Length == 4 ? $"{digits[..2]} Hundert {digits[2..]}" : z;
@@ -106,29 +106,29 @@ public static class Aussprache
 /// <summary>Variablenbelegung</summary>
 public sealed class Belegung
 {
-    private readonly Dictionary<string, Wert> mappingns = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, Wert> werte = new(StringComparer.OrdinalIgnoreCase);
     /// <summary>Belegt Variablen</summary>
     public Belegung(Szenario szenario, string callsign, Random zufall)
     {
         foreach (var (name, definition) in szenario.Variables)
-            mappingns[name] = Aussprache.Von(definition.Type, Wert(definition, zufall));
+            werte[name] = Aussprache.Von(definition.Type, Wert(definition, zufall));
         foreach (var (station, funkstelle) in szenario.Stations)
         {
             // The FS_ and FREQ_ prefixes must match the slices in IstBekannt (3 and 5 characters).
-            mappingns["FS_" + station] = new Wert(funkstelle.Name, funkstelle.Name, false);
-            mappingns["FREQ_" + station] = Aussprache.Von("freq", funkstelle.Frequency);
+            werte["FS_" + station] = new Wert(funkstelle.Name, funkstelle.Name, false);
+            werte["FREQ_" + station] = Aussprache.Von("freq", funkstelle.Frequency);
         }
         // An explicit callsign overrides the scenario's callsign and is normalised to trimmed
         // upper case.
         var kennung = string.IsNullOrWhiteSpace(callsign) ? szenario.Callsign : callsign.Trim().ToUpperInvariant();
         var gesprochen = CallsignResolver.ToSpoken(kennung);
         // If the resolver yields nothing, the raw callsign is spoken instead.
-        mappingns["CALLSIGN"] = new Wert(kennung, string.IsNullOrWhiteSpace(gesprochen) ? kennung : gesprochen, false);
+        werte["CALLSIGN"] = new Wert(kennung, string.IsNullOrWhiteSpace(gesprochen) ? kennung : gesprochen, false);
     }
     /// <summary>Belegung</summary>
-    public Wert this[string name] => mappingns[name];
+    public Wert this[string name] => werte[name];
     /// <summary>Anzeigename des eigenen Rufzeichens</summary>
-    public string Rufzeichen => mappingns["CALLSIGN"].Anzeige;
+    public string Rufzeichen => werte["CALLSIGN"].Anzeige;
     /// <summary>Ob Platzhalter bekannt</summary>
     public static bool IstBekannt(string name, Szenario szenario) =>
         name.Equals("CALLSIGN", StringComparison.OrdinalIgnoreCase) ||

@@ -68,19 +68,19 @@ public sealed record FrequencyChangeInstruction(string Station, string Frequency
         // Separate fallbacks are kept for each language, because the blank-station wording differs
         // between the two texts.
         string station = string.IsNullOrWhiteSpace(Station) ? "the next station" : Station;
-        string schedStation = string.IsNullOrWhiteSpace(Station) ? "die nächste Station" : Station;
+        string germanStation = string.IsNullOrWhiteSpace(Station) ? "die nächste Station" : Station;
         // The frequency phrase is empty when the frequency is blank, so the sentence ends straight
         // after the station, as in "Monitor the next station.".
         string freqText = string.IsNullOrWhiteSpace(Frequency) ? string.Empty : " on " + Frequency;
-        string schedFreqText = string.IsNullOrWhiteSpace(Frequency) ? string.Empty : " auf " + Frequency;
+        string germanFreqText = string.IsNullOrWhiteSpace(Frequency) ? string.Empty : " auf " + Frequency;
         // Monitoring and switching share the same station and frequency pieces and differ only in
         // the leading verb.
         if (MonitorOnly)
         {
-            return Say(language, "Monitor " + station + freqText + ".", "Höre auf " + schedStation + schedFreqText + ".");
+            return Say(language, "Monitor " + station + freqText + ".", "Höre auf " + germanStation + germanFreqText + ".");
         }
 
-        return Say(language, "Change to " + station + freqText + ".", "Wechsel nach " + schedStation + schedFreqText + ".");
+        return Say(language, "Change to " + station + freqText + ".", "Wechsel nach " + germanStation + germanFreqText + ".");
     }
 }
 
@@ -95,7 +95,7 @@ public sealed record PushbackInstruction(string Facing) : AtcInstruction
 
     /// <summary>Returns user-facing instruction explanation.</summary>
     public override string Explanation(Language language) => string.IsNullOrWhiteSpace(Facing)
-        ? Say(language, "Pushback approved.", "Schieben best\u00e4tigt.")
+        ? Say(language, "Pushback approved.", "Schieben bestätigt.")
         : Say(language, "Pushback facing " + Facing + ".", "Schieben nach " + Facing + ".");
 }
 
@@ -110,22 +110,22 @@ public sealed record TaxiInstruction(string Destination, string Route, string Ho
     {
         // Each part is added only when non-blank, so with all three blank the readback is just
         // "TAXI".
-        string prefix = "TAXI";
+        string readback = "TAXI";
         if (!string.IsNullOrWhiteSpace(Destination))
         {
-            prefix = prefix + " TO " + Destination;
+            readback = readback + " TO " + Destination;
         }
         // The readback puts the route before the holding point, as the explanation does, so
         // Destination "A", Route "B", HoldingPoint "C" reads "TAXI TO A VIA B VIA C".
         if (!string.IsNullOrWhiteSpace(Route))
         {
-            prefix = prefix + " VIA " + Route;
+            readback = readback + " VIA " + Route;
         }
         if (!string.IsNullOrWhiteSpace(HoldingPoint))
         {
-            prefix = prefix + " VIA " + HoldingPoint;
+            readback = readback + " VIA " + HoldingPoint;
         }
-        return prefix;
+        return readback;
     }
 
     /// <summary>Returns user-facing instruction explanation.</summary>
@@ -176,7 +176,7 @@ public sealed record CrossRunwayInstruction(string Runway) : AtcInstruction
     public override string Readback() => Runway.Length <= 0 ? "CROSS" : "CROSS " + Runway;
 
     /// <summary>Returns user-facing instruction explanation.</summary>
-    public override string Explanation(Language language) => Say(language, "Cross runway " + Runway + ".", "Bahn \u00fcberqueren " + Runway + ".");
+    public override string Explanation(Language language) => Say(language, "Cross runway " + Runway + ".", "Bahn überqueren " + Runway + ".");
 }
 
 /// <summary>An instruction to vacate the active runway.</summary>
