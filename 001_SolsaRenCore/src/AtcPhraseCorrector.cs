@@ -56,37 +56,37 @@ public static partial class AtcPhraseCorrector
             corrected = pattern.Replace(corrected, replacement);
         }
 
-        // This must run before BereinigeLaeuseBlöcken, which splits on single spaces. Leading or
+        // This must run before FasseZiffernfolgenZusammen, which splits on single spaces. Leading or
         // trailing spaces would create empty tokens there.
         corrected = Regex.Replace(corrected, Phrases.PatternStrings.y(), Phrases.PatternStrings.Z()).Trim();
 
-        return BereinigeLaeuseBlöcken(corrected);
+        return FasseZiffernfolgenZusammen(corrected);
     }
 
-    private static string BereinigeLaeuseBlöcken(string normalizedText)
+    private static string FasseZiffernfolgenZusammen(string normalizedText)
     {
         // Splitting on a single space gives an empty token for each doubled space. An empty token
         // ends a digit run.
         string[] tokens = normalizedText.Split(' ');
-        bool erzwungeneLaeuse = false;
+        bool zusammengefasst = false;
         for (int i = 0; i < tokens.Length; i++)
         {
-            // A token that matches this pattern is merged even when it is not a LaeusenTypen key.
+            // A token that matches this pattern is merged even when it is not a StellenJeKennung key.
             // In that case it uses the aA length range.
             bool erzwungene = Regex.IsMatch(tokens[i], Phrases.PatternStrings.z());
-            if (!LaeusenTypen.TryGetValue(tokens[i], out (int Min, int Max) typ))
+            if (!StellenJeKennung.TryGetValue(tokens[i], out (int Min, int Max) typ))
             {
                 if (!erzwungene)
                 {
                     continue;
                 }
 
-                typ = LaeusenTypen[Phrases.PatternStrings.aA()];
+                typ = StellenJeKennung[Phrases.PatternStrings.aA()];
             }
 
             int start = i + 1;
             var digits = new System.Text.StringBuilder();
-            bool wortLaeuseBeteiligt = false;
+            bool gesprocheneZiffer = false;
             for (; start < tokens.Length; start++)
             {
                 string tokenText = tokens[start];
@@ -104,16 +104,16 @@ public static partial class AtcPhraseCorrector
                 }
 
                 digits.Append(digit);
-                wortLaeuseBeteiligt = true;
+                gesprocheneZiffer = true;
             }
 
             // A merge needs at least one numeral token in the run, not only spoken digits.
-            bool hatBezeichnung = digits.Length > 0 &&
+            bool hatZahl = digits.Length > 0 &&
                                   tokens.Skip(i + 1).Take(start - (i + 1)).Any(token => token.All(char.IsAsciiDigit));
             // The merge also needs at least one spoken digit, and the total digit count must fall
             // inside the keyword's inclusive range. Example: with range (2, 3), "1 two" gives "12"
             // (2 digits) and is merged, while "1 two 3 4" gives 4 digits and stays as it is.
-            if (wortLaeuseBeteiligt && hatBezeichnung &&
+            if (gesprocheneZiffer && hatZahl &&
                 digits.Length >= typ.Min && digits.Length <= typ.Max)
             {
                 if (erzwungene)
@@ -134,7 +134,7 @@ public static partial class AtcPhraseCorrector
                     tokens[erasedIndex] = string.Empty;
                 }
 
-                erzwungeneLaeuse = true;
+                zusammengefasst = true;
                 // Moves past the consumed run. The loop's i++ then lands on the token that ended
                 // the run.
                 i = start - 1;
@@ -143,7 +143,7 @@ public static partial class AtcPhraseCorrector
 
         // When nothing was merged, the input string is returned unchanged, including any doubled
         // spaces.
-        if (!erzwungeneLaeuse)
+        if (!zusammengefasst)
         {
             return normalizedText;
         }
@@ -182,7 +182,7 @@ public static partial class AtcPhraseCorrector
     /// <summary>
     /// Inclusive minimum and maximum digit counts that a merged number may have after each keyword.
     /// </summary>
-    private static readonly Dictionary<string, (int Min, int Max)> LaeusenTypen = new(StringComparer.Ordinal)
+    private static readonly Dictionary<string, (int Min, int Max)> StellenJeKennung = new(StringComparer.Ordinal)
     {
         [Phrases.PatternStrings.aW()] = (2, 3), [Phrases.PatternStrings.aw()] = (1, 3), [Phrases.PatternStrings.aX()] = (4, 4),
         [Phrases.PatternStrings.u()] = (3, 4), [Phrases.PatternStrings.ax()] = (2, 3), [Phrases.PatternStrings.aA()] = (1, 3),

@@ -59,7 +59,7 @@ public sealed class AtcTransmissionParser
   /// </summary>
   private static readonly Regex _callsignRe = new(
     "(?<firstword>" + _natPat + ")\\s*(?<suffix>\\d{0,2})(?:\\s*(?:,|and)?\\s*" + _callsignWord + "){0,5}",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   /// <summary>
   /// Regex instances are safe to share across threads, so these static patterns can serve
@@ -67,35 +67,35 @@ public sealed class AtcTransmissionParser
   /// </summary>
   private static readonly Regex _climbRe = new(
     @"\b(?:climb|continue\s+climb(?:ing)?)\s+(?:and\s+maintain\s+)?" + _levelPat,
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _descendRe = new(
     @"\bdescend\s+(?:and\s+maintain\s+)?" + _levelPat,
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _maintainRe = new(
     @"(?<!\b(?:climb(?:ing)?|descend)\s+and\s+)\bmaintain\s+" + _levelPat,
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _headingRe = new(
     @"\b(?:turn\s+(?<direction>left|right)\s+)?heading\s+(?<heading>\d{3})\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _turnRe = new(
     @"\bturn\s+(left|right)\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _speedRe = new(
     @"\b(?<verb>maintain|reduce|increase|decrease)\s+(?:to\s+)?(?:speed\s+)?(?:to\s+)?(?<speed>\d{3})(?:\s+(?:knots|kt))?\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _squawkRe = new(
     @"\bsquawk\s+(?<code>\d{4})\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _qnhRe = new(
     @"\bqnh\s+(?<value>\d{3,4})\b(?!\s+inhg)",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   /// <summary>
   /// This pattern needs the trailing "inhg". The plain QNH pattern above matches 3 or 4 digits
@@ -103,15 +103,15 @@ public sealed class AtcTransmissionParser
   /// </summary>
   private static readonly Regex _qnhInhgRe = new(
     @"\bqnh\s+(?<value>\d{4})\s+inhg\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _frequencyRe = new(
     @"\b(?<verb>contact|monitor)\s+(?<facility>\w+(?:\s+\w+)?)\s+(?:on\s+)?(?:the\s+)?(?<frequency>\d{3}[.,]\d{1,3})\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _pushbackRe = new(
     @"\bpush\s*back\s+(?<name>\w+(?:\s+\w+)?)\s+(?:may|clear|cleared|pushback(?:\s+is)?)",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   /// <summary>
   /// The lazy "r" group stops before "runway" when no number follows, before "holding point",
@@ -122,7 +122,7 @@ public sealed class AtcTransmissionParser
   private static readonly Regex _taxiRe = new(
     @"\btaxi\s+(?:via\s+(?<r>[^,]+?)(?=\s+runway(?!\s+\d{1,2})|\s+holding\s+point|\s+via(?!\s+\w+\s+(?:runway|taxiway))|\s+to\s|,|$)\s*,?)?" +
     @"\s*(?:to\s+)?(?:(?<another>(?:runway|stand|gate|apron|parking|holding\s+point)\s+&\s+(?:runway|stand|gate|apron|parking|holding\s+point)\b.+)|(?<dest>(?:stand|gate|apron|parking|holding\s+point)\b.+?|(?!(?:for|to|according|while)\b).+?))(?:\s+via\s+(?<r>.+))?$",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   /// <summary>
   /// The lookahead and the consuming group use the same alternation, so the target is captured in
@@ -132,69 +132,69 @@ public sealed class AtcTransmissionParser
     @"(?:hold\s+short|remain(?:\s+(?:here|at|sure))?)\s+(?:of\s+)?" +
     @"(?=(?<ray>runway\s+(?<runwayNumber>\d+)|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+))" +
     @"(?:runway\s+\d+|stand\s+\w+|gate\s+\w+|apron|taxiway\s+\w+|parking|holding\s+point\s+\w+)",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _crossRe = new(
     @"\bcross\s+" + _runwayPat,
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _vacateRe = new(
     @"\b(?<at>next|at|after|before|for)\b\s+(?<next>runway\s+\d+[lrc]?|" + _callsignWord + @")\s+" +
     @"turn\s+(?<side>left|right)\s+(.+)",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   /// <summary>
   /// The runway follows the phrase or comes before it.
   /// </summary>
   private static readonly Regex _lineUpRe = new(
     @"\b(?:" + _runwayPat + @"\s+)?(?:line\s+up(?:\s+and\s+wait)|hold(?:\s+your\s+position))\b(?:\s+" + _runwayPat + ")?",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _takeoffClearRe = new(
     @"\b(?:" + _runwayPat + @"\s+)?(?:(line\s+up(?:\s+and\s+wait)\.?(?:\s+and\s+(?:hold|wait)(?:\s+position)?)?|hold\s+your\s+position)\.?\s*)?(?:cleared\s+for\s+take\s*off|takeoff\s+clearance)\b" +
     @"(?:\s+" + _runwayPat + ")?",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _landingClearRe = new(
     @"\b(?:" + _runwayPat + @"\s+)?cleared\s+to\s+land\b(?:\s+" + _runwayPat + ")?",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   /// <summary>
   /// The runway part matches only when the number ends in l, r or c.
   /// </summary>
   private static readonly Regex _approachRe = new(
     @"\bcleared\s+for\s+the\s+(?<type>\w+)\s+approach(?:\s+(?:runway\s+)?(?<runwayNumber>\d+)(?<side>[lrc])\b)?",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _ifrRe = new(
     @"\b(you\s+(?:are\s+)?)(cleared\s+to|cleared)" +
     @"(?=\s+(.+?)(?:\s+,?\s*(maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level)?(?:\s+,\s+|\s+,|,|$))" +
     @"\s+(?<clearance>.+?)(?=\s+,?\s*(?<flightLevel>maintain\s+\d+|climb\s+(?:and\s+maintain\s+)?\d+)|\s+cross.+|flight\s+level|$)(.*)$",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _directRe = new(
     @"\bdirect\s+(?<wp>" + _callsignWord + @")\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _resumeRe = new(
     @"\bresume\s+(your\s+navigation|own\s+navigation)\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _goAroundRe = new(
     @"\bgo\s+around\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _radarContactRe = new(
     @"\bradar\s+contact\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _standbyRe = new(
     @"\bstandby\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static readonly Regex _sayAgainRe = new(
     @"\bsay\s+again\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   // ── Public API ───────────────────────────────────────────────────────────────
 
@@ -230,19 +230,19 @@ public sealed class AtcTransmissionParser
     // Climb
     foreach (Match m in _climbRe.Matches(normalized))
     {
-      yield return Loc(new ClimbInstruction(Subst(m), IsFlightLevel(m)), m);
+      yield return Loc(new ClimbInstruction(Level(m), IsFlightLevel(m)), m);
     }
 
     // Descend
     foreach (Match m in _descendRe.Matches(normalized))
     {
-      yield return Loc(new DescendInstruction(Subst(m), IsFlightLevel(m)), m);
+      yield return Loc(new DescendInstruction(Level(m), IsFlightLevel(m)), m);
     }
 
     // Maintain altitude
     foreach (Match m in _maintainRe.Matches(normalized))
     {
-      yield return Loc(new MaintainAltitudeInstruction(Subst(m), IsFlightLevel(m)), m);
+      yield return Loc(new MaintainAltitudeInstruction(Level(m), IsFlightLevel(m)), m);
     }
 
     // Heading (with optional turn prefix in same match)
@@ -290,10 +290,10 @@ public sealed class AtcTransmissionParser
     // QNH INHG
     foreach (Match m in _qnhInhgRe.Matches(normalized))
     {
-      string inhExtract = m.Groups["value"].Value;
+      string inches = m.Groups["value"].Value;
       // The value is split after its second character, so "2992" becomes "29.92". The group is
       // always 4 digits long, so both slices are non-empty.
-      yield return Loc(new QnhInstruction(inhExtract[..2] + "." + inhExtract[2..], true), m);
+      yield return Loc(new QnhInstruction(inches[..2] + "." + inches[2..], true), m);
     }
 
     // QNH
@@ -307,7 +307,7 @@ public sealed class AtcTransmissionParser
     {
       bool monitor = m.Groups["verb"].Value.Equals("monitor", StringComparison.OrdinalIgnoreCase);
       yield return Loc(new FrequencyChangeInstruction(
-        FixSceneryLocations(m.Groups["facility"].Value.Trim()),
+        FixFacilityName(m.Groups["facility"].Value.Trim()),
         m.Groups["frequency"].Value,
         monitor), m);
     }
@@ -364,20 +364,20 @@ public sealed class AtcTransmissionParser
     // Hold short
     foreach (Match m in _holdShortRe.Matches(normalized))
     {
-      string rayon = !m.Groups["runwayNumber"].Success ? m.Groups["ray"].Value : "runway " + DoZiffer(m.Groups["runwayNumber"].Value);
+      string target = !m.Groups["runwayNumber"].Success ? m.Groups["ray"].Value : "runway " + NatoLetter(m.Groups["runwayNumber"].Value);
       // A result of "on" or blank is not a real hold-short target and is dropped.
-      if (string.Equals(rayon, "on", StringComparison.OrdinalIgnoreCase) || string.IsNullOrWhiteSpace(rayon))
+      if (string.Equals(target, "on", StringComparison.OrdinalIgnoreCase) || string.IsNullOrWhiteSpace(target))
       {
         continue;
       }
 
-      yield return Loc(new HoldShortInstruction(rayon), m);
+      yield return Loc(new HoldShortInstruction(target), m);
     }
 
     // Cross runway
     foreach (Match m in _crossRe.Matches(normalized))
     {
-      yield return Loc(new CrossRunwayInstruction(DoZiffer(m)), m);
+      yield return Loc(new CrossRunwayInstruction(Runway(m)), m);
     }
 
     // Vacate (at runway X turn left/right after landing)
@@ -392,14 +392,14 @@ public sealed class AtcTransmissionParser
     // Line up and wait
     foreach (Match m in _lineUpRe.Matches(normalized))
     {
-      yield return Loc(new LineUpAndWaitInstruction(DoZiffer(m)), m);
+      yield return Loc(new LineUpAndWaitInstruction(Runway(m)), m);
     }
 
     // Takeoff clearance
     foreach (Match m in _takeoffClearRe.Matches(normalized))
     {
       yield return Loc(new TakeoffClearanceInstruction(
-        DoZiffer(m),
+        Runway(m),
         string.Empty), m);
     }
 
@@ -407,7 +407,7 @@ public sealed class AtcTransmissionParser
     foreach (Match m in _landingClearRe.Matches(normalized))
     {
       yield return Loc(new LandingClearanceInstruction(
-        DoZiffer(m),
+        Runway(m),
         string.Empty), m);
     }
 
@@ -416,7 +416,7 @@ public sealed class AtcTransmissionParser
     {
       yield return Loc(new ApproachClearanceInstruction(
         m.Groups["type"].Value.ToUpperInvariant(),
-        DoZiffer(m)), m);
+        Runway(m)), m);
     }
 
     // IFR route clearance
@@ -474,7 +474,7 @@ public sealed class AtcTransmissionParser
     return (T)((AtcInstruction)instruction with { Position = match.Index, RawMatch = match.Value });
   }
 
-  private static string Subst(Match m)
+  private static string Level(Match m)
   {
     return !m.Groups["fl"].Success ? m.Groups["freeText"].Value : m.Groups["fl"].Value;
   }
@@ -486,22 +486,22 @@ public sealed class AtcTransmissionParser
   }
 
   /// <summary>Returns the value of <c>runwayNumber</c> with the side from the <c>side</c> group appended as L, R or C.</summary>
-  private static string DoZiffer(Match m)
+  private static string Runway(Match m)
   {
     if (!m.Groups["runwayNumber"].Success)
     {
       return string.Empty;
     }
 
-    string newResult = m.Groups["runwayNumber"].Value;
-    string localise = m.Groups["side"].Value.ToLowerInvariant();
+    string runway = m.Groups["runwayNumber"].Value;
+    string side = m.Groups["side"].Value.ToLowerInvariant();
     // Spoken or written sides become the designator letter, for example "27" with "left" gives
     // "27L". Any other side value leaves the number unchanged.
-    newResult = localise is "left" or "l"
-                  ? newResult + "L"
-                  : localise is "right" or "r" ? newResult + "R" : localise is "center" or "centre" or "c" ? newResult + "C" : newResult;
+    runway = side is "left" or "l"
+                  ? runway + "L"
+                  : side is "right" or "r" ? runway + "R" : side is "center" or "centre" or "c" ? runway + "C" : runway;
 
-    return newResult;
+    return runway;
   }
 
   // ── Private helpers ──────────────────────────────────────────────────────────
@@ -513,17 +513,17 @@ public sealed class AtcTransmissionParser
   private static readonly Regex NatoWordPattern = new Regex(
     @"\b(alpha|bravo|charlie|delta|echo|foxtrot|golf|hotel|india|juliet{1,2}|kilo|lima|mike|" +
     @"november|oscar|papa|quebec|romeo|sierra|tango|uniform|victor|whiskey|x-?ray|yankee|zulu|y)\b",
-    RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    _regexOptions);
 
   private static string FixCallsignAlphabet(string text)
   {
-    return NatoWordPattern.Replace(text, m => DoZiffer(m.Value));
+    return NatoWordPattern.Replace(text, m => NatoLetter(m.Value));
   }
 
   /// <summary>
   /// Converts a single NATO phonetic word to its letter; any other word is upper-cased.
   /// </summary>
-  private static string DoZiffer(string w)
+  private static string NatoLetter(string w)
   {
     char? letter = NatoAlphabet.ToLetter(w);
     // Words that are not a NATO word keep their letters but are upper-cased.
@@ -564,7 +564,7 @@ public sealed class AtcTransmissionParser
     return first + " " + string.Join(' ', parts);
   }
 
-  private static string FixSceneryLocations(string text)
+  private static string FixFacilityName(string text)
   {
     // Empty text is returned as is, since splitting it would yield nothing to capitalise.
     if (text.Length == 0)
@@ -590,7 +590,7 @@ public sealed class AtcTransmissionParser
     // two letters joined by a space.
     var words = text.Split([' ', ','], StringSplitOptions.RemoveEmptyEntries)
       .Where(t => !t.Equals("via", StringComparison.OrdinalIgnoreCase))
-      .Select(DoZiffer);
+      .Select(NatoLetter);
     return string.Join(' ', words);
   }
 }

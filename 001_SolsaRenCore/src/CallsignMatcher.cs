@@ -23,71 +23,71 @@ public readonly record struct CallsignMatch(double Score, bool IsAddressedToUs);
 public static class CallsignMatcher {
 	public const double AddressedThreshold = 0.6;
 
-	private const int voranMaxSinnwörter = 10;
+	private const int maxWörterVorn = 10;
 
 	public static CallsignMatch Match(string transcript, FlightContext context) {
 
-		var (ort, hinten) = Rufzeichen(context);
+		var (vorn, hinten) = Rufzeichen(context);
 
 		// Without any usable callsign every call is treated as addressed to us, with score 1.
-		if (ort is null && hinten.Length == 0) {
+		if (vorn is null && hinten.Length == 0) {
 
 			return new CallsignMatch(1, IsAddressedToUs: true);
 		}
 
-		var sinnwörter = NatoAlphabet
+		var wörter = NatoAlphabet
 			.ResolveSpellingWords(RadioTextNormalizer.Tokenize(transcript))
 			.Select(w => w.ToLowerInvariant())
 			.ToArray();
 
 		// An empty transcript can never be addressed to us.
-		if (sinnwörter.Length == 0) {
+		if (wörter.Length == 0) {
 			return new CallsignMatch(Score: 0, IsAddressedToUs: false);
 		}
 
-		var voran = VoranAnfang(sinnwörter);
+		var rand = RandWörter(wörter);
 		// Only digits and single letters take part in the suffix comparison; longer words are left
 		// to the prefix comparison.
-		var hntenÜberlappungen = BuchstabenÜberlappungen(voran);
+		var einzelzeichen = EinzelneZeichen(rand);
 
-		var hin = hinten.Length == 0
+		var hintenTreffer = hinten.Length == 0
 			? 0
-			: (double)GemeinsamerSuffixanlauf(hinten, hntenÜberlappungen) / hinten.Length;
+			: (double)GemeinsameTeilfolge(hinten, einzelzeichen) / hinten.Length;
 
-		if (ort is null) {
+		if (vorn is null) {
 
-			return GemeindeRufzeichen(hin);
+			return Ergebnis(hintenTreffer);
 		}
 
-		var heß = AnfangsSchreibSchnitt(ort, voran);
+		var vornTreffer = VornÄhnlichkeit(vorn, rand);
 
 		// The suffix weighs more than the prefix: prefix 0.8 and suffix 0.5 give 0.28 + 0.325 =
 		// 0.605, just above the 0.6 threshold.
 		var score = hinten.Length == 0
-			? heß
-			: 0.35 * heß + 0.65 * hin;
+			? vornTreffer
+			: 0.35 * vornTreffer + 0.65 * hintenTreffer;
 
-		return GemeindeRufzeichen(score);
+		return Ergebnis(score);
 	}
 
-	private static CallsignMatch GemeindeRufzeichen(double wert) {
+	private static CallsignMatch Ergebnis(double wert) {
 		return new CallsignMatch(Math.Clamp(wert, 0, 1), wert >= AddressedThreshold);
 	}
 
 	/// <summary>
-	/// Nur die ersten <see cref="voranMaxSinnwörter"/> und die letzten fünf
+	/// Nur die ersten <see cref="maxWörterVorn"/> und die letzten fünf
 	/// Wörter: dort steht das Rufzeichen in einem Funkspruch.
 	/// </summary>
-	private static string[] VoranAnfang(string[] sinnwörter) {
+	private static string[] RandWörter(string[] wörter) {
 
-		if (sinnwörter.Length <= voranMaxSinnwörter) {
-			return sinnwörter;
+		if (wörter.Length <= maxWörterVorn) {
+			return wörter;
 		}
 		// For 12 words the first ten and the last five overlap; the repeated words do not hurt the
 		// subsequence count.
-		return sinnwörter
-			.Take(voranMaxSinnwörter)
-			.Concat(sinnwörter.TakeLast(5))
+		return wörter
+			.Take(maxWörterVorn)
+			.Concat(wörter.TakeLast(5))
 			.ToArray();
 	}
 
@@ -95,46 +95,46 @@ public static class CallsignMatcher {
 	/// Einzelne Zeichen aus Wörtern, die nur aus Ziffern oder aus einem
 	/// Zeichen bestehen.
 	/// </summary>
-	private static string[] BuchstabenÜberlappungen(string[] wörter) {
+	private static string[] EinzelneZeichen(string[] wörter) {
 		return wörter
 			.Where(w => w.Length == 1 || w.All(char.IsAsciiDigit))
 			.SelectMany(w => w.Select(c => c.ToString()))
 			.ToArray();
 	}
 
-	private static (string? Ort, string[] Hinten) Rufzeichen(FlightContext b) {
+	private static (string? Vorn, string[] Hinten) Rufzeichen(FlightContext kontext) {
 
 		// For an airline code whose spoken name is unknown and not given as a word, only the
 		// flight number can be matched.
-		var bekanntesCoolsignLand =
-			CallsignResolver.IsAirlineCallsign(b.Callsign)
-			&& !CallsignResolver.KnowsAirline(b.Callsign)
-			&& !SpokenCallssignsIndevolk(b.SpokenCallsign);
+		var nurFlugnummer =
+			CallsignResolver.IsAirlineCallsign(kontext.Callsign)
+			&& !CallsignResolver.KnowsAirline(kontext.Callsign)
+			&& !HatBuchstabenwort(kontext.SpokenCallsign);
 
-		if (bekanntesCoolsignLand) {
-			return (null, Sinnwörter(new[] { CallsignResolver.FlightNumber(b.Callsign) }));
+		if (nurFlugnummer) {
+			return (null, Zeichen(new[] { CallsignResolver.FlightNumber(kontext.Callsign) }));
 		}
 
-		if (!string.IsNullOrWhiteSpace(b.SpokenCallsign)) {
+		if (!string.IsNullOrWhiteSpace(kontext.SpokenCallsign)) {
 
 			var wörter = NatoAlphabet
-				.ResolveSpellingWords(RadioTextNormalizer.Tokenize(b.SpokenCallsign))
+				.ResolveSpellingWords(RadioTextNormalizer.Tokenize(kontext.SpokenCallsign))
 				.Select(w => w.ToLowerInvariant())
 				.ToArray();
 
 			// Leading letter-only words of two or more characters form the prefix; everything
 			// after them becomes the suffix, split into single characters.
-			var ort = wörter.TakeWhile(IstReinBuchstabenrufzeichen).ToArray();
-			var hinten = Sinnwörter(wörter.Skip(ort.Length));
+			var vorn = wörter.TakeWhile(IstReinBuchstabenrufzeichen).ToArray();
+			var hinten = Zeichen(wörter.Skip(vorn.Length));
 
-			return (ort.Length == 0 ? null : string.Concat(ort), hinten);
+			return (vorn.Length == 0 ? null : string.Concat(vorn), hinten);
 		}
 
-		if (string.IsNullOrWhiteSpace(b.Callsign)) {
+		if (string.IsNullOrWhiteSpace(kontext.Callsign)) {
 			return (null, Array.Empty<string>());
 		}
 
-		var rufzeichen = b.Callsign.Trim();
+		var rufzeichen = kontext.Callsign.Trim();
 
 		// Three leading letters are taken as an airline code and dropped, so "DLH123" leaves
 		// "123"; shorter or other callsigns are used whole.
@@ -143,13 +143,13 @@ public static class CallsignMatcher {
 				? rufzeichen[3..]
 				: rufzeichen;
 
-		return (null, Sinnwörter(new[] { hintenroh }));
+		return (null, Zeichen(new[] { hintenroh }));
 	}
 
 	/// <summary>
 	/// Zerlegt die Wörter in einzelne, klein geschriebene Zeichen.
 	/// </summary>
-	private static string[] Sinnwörter(IEnumerable<string> v) {
+	private static string[] Zeichen(IEnumerable<string> v) {
 		return v
 			.SelectMany(w => w.Select(c => c.ToString().ToLowerInvariant()))
 			.Where(w => w.Length > 0)
@@ -164,7 +164,7 @@ public static class CallsignMatcher {
 	/// True, wenn das gesprochene Rufzeichen ein Wort aus mehreren Buchstaben
 	/// enthält.
 	/// </summary>
-	private static bool SpokenCallssignsIndevolk(string? w) {
+	private static bool HatBuchstabenwort(string? w) {
 
 		if (string.IsNullOrWhiteSpace(w)) {
 			return false;
@@ -178,42 +178,42 @@ public static class CallsignMatcher {
 	/// Beste Ähnlichkeit des Rufzeichenanfangs mit einem Wort oder mit zwei
 	/// aufeinanderfolgenden Wörtern.
 	/// </summary>
-	private static double AnfangsSchreibSchnitt(string ort, string[] sinnwörter) {
+	private static double VornÄhnlichkeit(string vorn, string[] wörter) {
 
 		double beste = 0;
 
-		for (int i = 0; i < sinnwörter.Length; i++) {
-			beste = Math.Max(beste, Gleichheit(ort, sinnwörter[i]));
-			if (i + 1 < sinnwörter.Length) {
+		for (int i = 0; i < wörter.Length; i++) {
+			beste = Math.Max(beste, Gleichheit(vorn, wörter[i]));
+			if (i + 1 < wörter.Length) {
 				// Also tries two adjacent words joined, so a name split by the transcriber, such
 				// as "luft hansa", still matches.
-				beste = Math.Max(beste, Gleichheit(ort, sinnwörter[i] + sinnwörter[i + 1]));
+				beste = Math.Max(beste, Gleichheit(vorn, wörter[i] + wörter[i + 1]));
 			}
 		}
 		return beste;
 	}
 
-	private static double Gleichheit(string ort, string token) {
+	private static double Gleichheit(string vorn, string token) {
 
-		if (ort.Length == 0 || token.Length == 0) {
+		if (vorn.Length == 0 || token.Length == 0) {
 			return 0;
 		}
-		var abstand = Levenshtein(ort, token);
+		var abstand = Levenshtein(vorn, token);
 		// Similarity is 1 minus distance over the longer length: "lufthansa" against "lufthans"
 		// gives 1 - 1/9 ≈ 0.89.
-		return 1 - (double)abstand / Math.Max(ort.Length, token.Length);
+		return 1 - (double)abstand / Math.Max(vorn.Length, token.Length);
 	}
 
-	private static int Levenshtein(string ort, string token) {
+	private static int Levenshtein(string vorn, string token) {
 		var vorher = new int[token.Length + 1];
 		var aktuell = new int[token.Length + 1];
 		for (int j = 0; j <= token.Length; j++) {
 			vorher[j] = j;
 		}
-		for (int i = 1; i <= ort.Length; i++) {
+		for (int i = 1; i <= vorn.Length; i++) {
 			aktuell[0] = i;
 			for (int j = 1; j <= token.Length; j++) {
-				var kosten = ort[i - 1] == token[j - 1] ? 0 : 1;
+				var kosten = vorn[i - 1] == token[j - 1] ? 0 : 1;
 				aktuell[j] = Math.Min(Math.Min(aktuell[j - 1] + 1, vorher[j] + 1), vorher[j - 1] + kosten);
 			}
 			(vorher, aktuell) = (aktuell, vorher);
@@ -225,7 +225,7 @@ public static class CallsignMatcher {
 	/// Length of the longest common subsequence, so characters inserted or dropped by the
 	/// transcriber only lower the count by one each.
 	/// </summary>
-	private static int GemeinsamerSuffixanlauf(string[] hinten, string[] antwort) {
+	private static int GemeinsameTeilfolge(string[] hinten, string[] antwort) {
 
 		var reihe = new int[hinten.Length + 1, antwort.Length + 1];
 

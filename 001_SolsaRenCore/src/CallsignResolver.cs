@@ -84,15 +84,14 @@ public static class CallsignResolver
 
         // The title is upper-cased first, so the pattern's uppercase text and character class also
         // match lowercase titles.
-        Match m = System.Text.RegularExpressions.Regex.Match(title.ToUpperInvariant(), @"VATSIM CONNECTED\s*-\s*([A-Z0-9]{3,8})");
+        Match m = Regex.Match(title.ToUpperInvariant(), @"VATSIM CONNECTED\s*-\s*([A-Z0-9]{3,8})");
         if (!m.Success)
             return null;
 
         string callsign = m.Groups[1].Value;
-        int len = callsign.Length;
         // The regex already limits the capture to 3 to 8 characters, so this check never rejects a
         // match.
-        if (len < 3 || len > 8)
+        if (callsign.Length < 3 || callsign.Length > 8)
             return null;
 
         return callsign;

@@ -55,8 +55,8 @@ public static class Erstruf
         var text = $"{abflug}, {Callsign(flug)}, request clearance to {flug.Arrival.Trim().ToUpperInvariant()}";
 
         // Non-letter ATIS codes are ignored rather than spelled.
-        if (atis is { } b && char.IsLetter(b))
-            text += ", information " + StationAussprechen(NatoAlphabet.ToWord(char.ToUpperInvariant(b)));
+        if (atis is { } kennung && char.IsLetter(kennung))
+            text += ", information " + StationAussprechen(NatoAlphabet.ToWord(char.ToUpperInvariant(kennung)));
 
         return text;
     }
@@ -75,7 +75,7 @@ public static class Erstruf
         // Non-flight-level targets go through the thousands formatter, so "5000" becomes "5,000".
         string ziel = level.Length == 0
             ? string.Empty
-            : isFlightLevel ? "flight level " + level : Callsign(level) + " feet";
+            : isFlightLevel ? "flight level " + level : Tausender(level) + " feet";
 
         // On the ground, or without simulator data, only the cleared target is stated.
         if (zustand is null || zustand.AmBoden)
@@ -86,7 +86,7 @@ public static class Erstruf
         // ft altitude rounds to "4600", shown "4,600 feet".
         string aktuell = (level.Length > 0 ? isFlightLevel : zustand.DruckhoeheFuss >= 10000)
             ? "flight level " + Math.Round(zustand.DruckhoeheFuss / 100).ToString("0", CultureInfo.InvariantCulture)
-            : Callsign((Math.Round(zustand.HoeheFuss / 100) * 100).ToString(CultureInfo.InvariantCulture)) + " feet";
+            : Tausender((Math.Round(zustand.HoeheFuss / 100) * 100).ToString(CultureInfo.InvariantCulture)) + " feet";
 
         if (Math.Abs(zustand.SteigrateFpm) < SteigSchwelleFpm)
             return "level " + aktuell;
@@ -95,14 +95,14 @@ public static class Erstruf
         return ziel.Length == 0? $"passing {aktuell}, {richtung}" : $"passing {aktuell}, {richtung} {ziel}";
     }
 
-    private static string Callsign(FlightContext b)
-        => (string.IsNullOrWhiteSpace(b.SpokenCallsign) ? b.Callsign : b.SpokenCallsign).Trim();
+    private static string Callsign(FlightContext flug)
+        => (string.IsNullOrWhiteSpace(flug.SpokenCallsign) ? flug.Callsign : flug.SpokenCallsign).Trim();
 
-    private static string Callsign(string b)
+    private static string Tausender(string wert)
     {
         // Values that are not integers, or are below 1000, pass through unchanged.
-        if (!int.TryParse(b, NumberStyles.Integer, CultureInfo.InvariantCulture, out int nummer) || nummer < 1000)
-            return b;
+        if (!int.TryParse(wert, NumberStyles.Integer, CultureInfo.InvariantCulture, out int nummer) || nummer < 1000)
+            return wert;
         return nummer.ToString("#,0", CultureInfo.InvariantCulture);
     }
 
@@ -110,7 +110,7 @@ public static class Erstruf
     /// Only the first letter of each word is upper-cased; the rest keeps its case, and repeated
     /// spaces collapse.
     /// </summary>
-    private static string StationAussprechen(string b) => string.Join(' ', b.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+    private static string StationAussprechen(string station) => string.Join(' ', station.Split(' ', StringSplitOptions.RemoveEmptyEntries)
         .Select(w => w.Length == 0? w
             : char.ToUpperInvariant(w[0]) + w[1..]));
 }

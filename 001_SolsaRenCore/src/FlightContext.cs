@@ -24,38 +24,38 @@ public sealed class FlightContext
     {
         // Sentences are joined with single spaces into one prompt; the fixed opening and closing
         // sentences are always present, so the prompt is never empty.
-        var b = new List<string>
+        var saetze = new List<string>
         {
             "Luftfahrt-Funkverkehr. Tower, Ground und Vorfeld. Antworten auf Englisch oder Deutsch, wie der Pilot.",
         };
         // The spoken callsign wins over the raw callsign; at most one of them is added.
         if (!string.IsNullOrWhiteSpace(SpokenCallsign))
-            b.Add("Rufzeichen: " + SpokenCallsign + ".");
+            saetze.Add("Rufzeichen: " + SpokenCallsign + ".");
         else if (!string.IsNullOrWhiteSpace(Callsign))
-            b.Add("Rufzeichen: " + Callsign + ".");
+            saetze.Add("Rufzeichen: " + Callsign + ".");
 
         // Either airport alone is enough for the flight line, so one side may print empty, e.g.
         // "Flug: EDDF Frankfurt nach .".
         if (!string.IsNullOrWhiteSpace(Departure) || !string.IsNullOrWhiteSpace(Arrival))
-            b.Add($"Flug: {CodeUndName(Departure, DepartureName)} nach {CodeUndName(Arrival, ArrivalName)}.");
+            saetze.Add($"Flug: {CodeUndName(Departure, DepartureName)} nach {CodeUndName(Arrival, ArrivalName)}.");
 
         // Blank route entries are skipped before the cap, so up to twelve non-blank points are
         // listed.
         var teile = Route.Where(r => !string.IsNullOrWhiteSpace(r)).Select(r => r.Trim()).Take(12).ToList();
         if (teile.Count > 0)
-            b.Add("Route: " + string.Join(", ", teile) + ".");
+            saetze.Add("Route: " + string.Join(", ", teile) + ".");
 
         // Stationen never returns null here, so only the count matters.
         var stationen = Stationen();
         if (stationen is not null && stationen.Count > 0)
-            b.Add("Offizielle Stationsnamen im Simulator: " + string.Join(", ", stationen) + ".");
+            saetze.Add("Offizielle Stationsnamen im Simulator: " + string.Join(", ", stationen) + ".");
 
         if (!string.IsNullOrWhiteSpace(CurrentStation))
-            b.Add("Aktuelle Funkstation: " + CurrentStation + ".");
+            saetze.Add("Aktuelle Funkstation: " + CurrentStation + ".");
 
-        b.Add("Internationalen Namen wie Frankfurt, Doha, Madinah, SkyWay oder Lufthansa richtig transkribieren.");
+        saetze.Add("Internationalen Namen wie Frankfurt, Doha, Madinah, SkyWay oder Lufthansa richtig transkribieren.");
 
-        return string.Join(' ', b);
+        return string.Join(' ', saetze);
     }
 
     /// <summary>
@@ -64,19 +64,19 @@ public sealed class FlightContext
     /// </summary>
     public IReadOnlyList<string> Stationen()
     {
-        var b = new List<string>();
+        var namen = new List<string>();
         // Departure and arrival are treated alike for the prefix lookup.
-        foreach (string gleiche in new[] { Departure, Arrival })
+        foreach (string flughafen in new[] { Departure, Arrival })
         {
             // The four-, three- and two-character prefixes are looked up, longest first, so an
             // airport's own entry comes before its region's. The key is upper-cased and compared
             // ordinally.
             foreach (int laenge in new[] { 4, 3, 2 })
             {
-                if (gleiche.Trim().Length >= laenge
-                    && aad.TryGetValue(gleiche.Trim()[..laenge].ToUpperInvariant(), out string[]? werte))
+                if (flughafen.Trim().Length >= laenge
+                    && StationenJePraefix.TryGetValue(flughafen.Trim()[..laenge].ToUpperInvariant(), out string[]? werte))
                 {
-                    b.AddRange(werte);
+                    namen.AddRange(werte);
                 }
             }
         }
@@ -86,17 +86,17 @@ public sealed class FlightContext
         if (!string.IsNullOrWhiteSpace(DepartureName))
         {
             string name = DepartureName.Trim();
-            b.AddRange([name + " Delivery", name + " Ground", name + " Tower"]);
+            namen.AddRange([name + " Delivery", name + " Ground", name + " Tower"]);
         }
 
         if (!string.IsNullOrWhiteSpace(ArrivalName))
         {
             string name = ArrivalName.Trim();
-            b.AddRange([name + " Approach", name + " Tower"]);
+            namen.AddRange([name + " Approach", name + " Tower"]);
         }
 
         // Duplicates are removed ignoring case, keeping the first spelling met.
-        return b.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        return namen.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
     }
 
     /// <summary>
@@ -106,28 +106,28 @@ public sealed class FlightContext
     {
         // Same sentence order as BuildRecognitionPrompt, minus the station names, so both prompts
         // should change together.
-        var b = new List<string>
+        var saetze = new List<string>
         {
             "Luftfahrt-Funkverkehr. Tower, Ground und Vorfeld. Antworten auf Englisch oder Deutsch, wie der Pilot.",
         };
         if (!string.IsNullOrWhiteSpace(SpokenCallsign))
-            b.Add("Rufzeichen: " + SpokenCallsign + ".");
+            saetze.Add("Rufzeichen: " + SpokenCallsign + ".");
         else if (!string.IsNullOrWhiteSpace(Callsign))
-            b.Add("Rufzeichen: " + Callsign + ".");
+            saetze.Add("Rufzeichen: " + Callsign + ".");
 
         if (!string.IsNullOrWhiteSpace(Departure) || !string.IsNullOrWhiteSpace(Arrival))
-            b.Add($"Flug: {CodeUndName(Departure, DepartureName)} nach {CodeUndName(Arrival, ArrivalName)}.");
+            saetze.Add($"Flug: {CodeUndName(Departure, DepartureName)} nach {CodeUndName(Arrival, ArrivalName)}.");
 
         var teile = Route.Where(r => !string.IsNullOrWhiteSpace(r)).Select(r => r.Trim()).Take(12).ToList();
         if (teile.Count > 0)
-            b.Add("Route: " + string.Join(", ", teile) + ".");
+            saetze.Add("Route: " + string.Join(", ", teile) + ".");
 
         if (!string.IsNullOrWhiteSpace(CurrentStation))
-            b.Add("Aktuelle Funkstation: " + CurrentStation + ".");
+            saetze.Add("Aktuelle Funkstation: " + CurrentStation + ".");
 
-        b.Add("Internationalen Namen wie Frankfurt, Doha, Madinah, SkyWay oder Lufthansa richtig transkribieren.");
+        saetze.Add("Internationalen Namen wie Frankfurt, Doha, Madinah, SkyWay oder Lufthansa richtig transkribieren.");
 
-        return string.Join(' ', b);
+        return string.Join(' ', saetze);
     }
 
     /// <summary>
@@ -138,7 +138,7 @@ public sealed class FlightContext
         => string.Join(' ', new[] { code.Trim(), name.Trim() }.Where(t => t.Length > 0));
 
     /// <summary>Offizielle Stationsnamen je ICAO-Praefix.</summary>
-    private static readonly Dictionary<string, string[]> aad = new(StringComparer.Ordinal)
+    private static readonly Dictionary<string, string[]> StationenJePraefix = new(StringComparer.Ordinal)
     {
         ["ED"] = ["Langen", "Bremen", "München"],
         ["LO"] = ["Wien"],
