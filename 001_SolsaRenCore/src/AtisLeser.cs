@@ -16,7 +16,7 @@ public static partial class AtisLeser {
 	/// <summary>
 	/// Wörter vor „information″, die kein Stationsname sind.
 	/// </summary>
-	private static readonly HashSet<string> seitenNummern =
+	private static readonly HashSet<string> zahlwörter =
 		new(StringComparer.OrdinalIgnoreCase) {
 			"one", "two", "three", "four", "five",
 			"six", "seven", "eight", "nine", "ten"
@@ -89,7 +89,7 @@ public static partial class AtisLeser {
 
 		// Words of one or two letters, number words such as "two information" and words starting
 		// with a digit are not used as station names.
-		if (ort.Length <= 2 || seitenNummern.Contains(ort) || char.IsDigit(ort[0])) {
+		if (ort.Length <= 2 || zahlwörter.Contains(ort) || char.IsDigit(ort[0])) {
 			return string.Empty;
 		}
 		return char.ToUpperInvariant(ort[0]) + ort[1..];

@@ -7,7 +7,7 @@ namespace SolsaRen.Core;
 /// </summary>
 public static class AudioAufbereitung {
 
-	private const int hälzFrequenz = 16_000;
+	private const int abtastrate = 16_000;
 
 	private const float peakZiel = 0.8f;
 	private const float maximaleVerstärkung = 20f;
@@ -20,15 +20,15 @@ public static class AudioAufbereitung {
 
 	/// <summary>
 	/// Segmentlänge für die Energiemessung der Stillestreichung, 20ms
-	/// bei <see cref="hälzFrequenz"/>.
+	/// bei <see cref="abtastrate"/>.
 	/// </summary>
-	private const int stillesegmente = 320;
+	private const int segmentProben = 320;
 
 	public static float[] Aufbereiten(float[] proben) {
 
 		// Buffers shorter than 0.1 s (1600 samples) are returned unchanged and uncopied; this also
 		// keeps Average from seeing an empty array.
-		if (proben.Length < hälzFrequenz / 10) {
+		if (proben.Length < abtastrate / 10) {
 			return proben;
 		}
 		// Work on a copy so the caller's samples stay untouched.
@@ -38,10 +38,10 @@ public static class AudioAufbereitung {
 		HochpaßFiltern(b, hochpaßgrenze);
 		TiefpaßFiltern(b, tiefpaßgrenze);
 
-		var streichung = StilleAnKanten(b);
+		var gekürzt = StilleAnKanten(b);
 
-		SkaliereAuf(streichung, peakZiel);
-		return streichung;
+		SkaliereAuf(gekürzt, peakZiel);
+		return gekürzt;
 	}
 
 	private static void OffsetEntfernen(float[] b) {
@@ -59,20 +59,20 @@ public static class AudioAufbereitung {
 	/// (Low-Pass/High-Pass, Q=1/sqrt(2)).
 	/// </summary>
 	private static void HochpaßFiltern(float[] b, double grenzfrequenz) {
-		Biquad(b, grenzfrequenz, ausschließlichHochpaß: true);
+		Biquad(b, grenzfrequenz, hochpaß: true);
 	}
 
 	private static void TiefpaßFiltern(float[] b, double grenzfrequenz) {
-		Biquad(b, grenzfrequenz, ausschließlichHochpaß: false);
+		Biquad(b, grenzfrequenz, hochpaß: false);
 	}
 
 	private static void Biquad(
 		float[] b,
 		double grenzfrequenz,
-		bool ausschließlichHochpaß
+		bool hochpaß
 	) {
 
-		double w0 = 2 * Math.PI * grenzfrequenz / hälzFrequenz;
+		double w0 = 2 * Math.PI * grenzfrequenz / abtastrate;
 		double cos = Math.Cos(w0);
 		// alpha = sin(w0) / (2Q) with Q = sqrt(0.5). At 4000 Hz, w0 = π/2, so cos = 0 and the
 		// low-pass b0 = 0.5 / (1 + alpha).
@@ -80,7 +80,7 @@ public static class AudioAufbereitung {
 
 		double b0, b1, b2;
 
-		if (ausschließlichHochpaß) {
+		if (hochpaß) {
 			b0 = (1 + cos) / 2;
 			b1 = -(1 + cos);
 			b2 = (1 + cos) / 2;
@@ -102,19 +102,19 @@ public static class AudioAufbereitung {
 		a2 /= a0;
 
 		// Direkte Form I, kausal.
-		double e0 = 0;
-		double e1 = 0;
-		double a0_ = 0;
-		double a1_ = 0;
+		double x1 = 0;
+		double x2 = 0;
+		double y1 = 0;
+		double y2 = 0;
 
 		for (int i = 0; i < b.Length; i++) {
 			double x = b[i];
-			double y = b0 * x + b1 * e0 + b2 * e1 - a1 * a0_ - a2 * a1_;
+			double y = b0 * x + b1 * x1 + b2 * x2 - a1 * y1 - a2 * y2;
 
-			e1 = e0;
-			e0 = x;
-			a1_ = a0_;
-			a0_ = y;
+			x2 = x1;
+			x1 = x;
+			y2 = y1;
+			y1 = y;
 
 			b[i] = (float)y;
 		}
@@ -129,9 +129,9 @@ public static class AudioAufbereitung {
 	/// </summary>
 	private static float[] StilleAnKanten(float[] b) {
 
-		var teilOder = StilleSegmente(b, stillesegmente);
+		var energien = SegmentEnergien(b, segmentProben);
 
-		if (teilOder.Length == 0) {
+		if (energien.Length == 0) {
 			return b;
 		}
 
@@ -139,27 +139,27 @@ public static class AudioAufbereitung {
 		const int randMin = 4_000;
 
 		// A segment counts as speech when its RMS reaches 10 % of the loudest segment.
-		var schwelle = teilOder.Max() * 0.1;
+		var schwelle = energien.Max() * 0.1;
 
-		var vater = Array.FindIndex(teilOder, w => w >= schwelle);
-		var y = Array.FindLastIndex(teilOder, w => w >= schwelle);
+		var erster = Array.FindIndex(energien, w => w >= schwelle);
+		var letzter = Array.FindLastIndex(energien, w => w >= schwelle);
 
-		if (vater < 0) {
+		if (erster < 0) {
 			return b;
 		}
 
 		// The margin is clamped to the buffer on both sides.
-		var v = Math.Max(0, vater * stillesegmente - randMin);
-		var n = Math.Min(b.Length, (y + 1) * stillesegmente + randMin);
+		var von = Math.Max(0, erster * segmentProben - randMin);
+		var bis = Math.Min(b.Length, (letzter + 1) * segmentProben + randMin);
 
 		// The trim is applied only if at least 8000 samples (0.5 s) remain.
-		if (n - v >= hälzFrequenz / 2) {
-			return b[v..n];
+		if (bis - von >= abtastrate / 2) {
+			return b[von..bis];
 		}
 		return b;
 	}
 
-	private static double[] StilleSegmente(float[] b, int segmentlänge) {
+	private static double[] SegmentEnergien(float[] b, int segmentlänge) {
 
 		int anzahl = b.Length / segmentlänge;
 

@@ -99,7 +99,7 @@ public static class InstructionPlausibility
 
 /// <summary>Ein Funkspruch-Eintrag für die Bilanz eines Fluges.</summary>
 public sealed record BilanzEintrag(
-    System.DateTime Zeit,
+    DateTime Zeit,
     bool AnUns,
     int Anweisungen,
     string Frequenz,
@@ -125,34 +125,34 @@ public sealed record FlugBilanz(
     /// </summary>
     public bool HatInhalt => SpruecheAnUns > 0;
 
-    public static FlugBilanz Aus(System.Collections.Generic.IEnumerable<BilanzEintrag> eintraege)
+    public static FlugBilanz Aus(IEnumerable<BilanzEintrag> eintraege)
     {
         // Only calls addressed to us count; sorting by time makes the first and last entries the
         // earliest and latest call for the radio time.
-        var listeUnsechte = eintraege.Where(d => d.AnUns).OrderBy(d => d.Zeit).ToList();
+        var anUns = eintraege.Where(d => d.AnUns).OrderBy(d => d.Zeit).ToList();
         // Unchecked readbacks (null) are left out so they do not pull the average toward zero.
-        var geprueft = listeUnsechte
+        var geprueft = anUns
             .Where(d => d.ReadbackProzent is not null)
             .Select(d => d.ReadbackProzent!.Value)
             .ToList();
         // Blank frequencies are ignored; comparison is exact string equality, so differently
         // written forms of one frequency count separately.
-        var frequenzen = listeUnsechte
+        var frequenzen = anUns
             .Select(d => d.Frequenz)
             .Where(d => !string.IsNullOrWhiteSpace(d))
             .Distinct()
             .Count();
 
         return new FlugBilanz(
-            SpruecheAnUns: listeUnsechte.Count,
-            Anweisungen: listeUnsechte.Sum(d => d.Anweisungen),
+            SpruecheAnUns: anUns.Count,
+            Anweisungen: anUns.Sum(d => d.Anweisungen),
             Frequenzen: frequenzen,
             GepruefteReadbacks: geprueft.Count,
             ReadbackProzent: geprueft.Count == 0 ? null : (int)Math.Round(geprueft.Average()),
-            ImSimGestellt: listeUnsechte.Count(d => d.ImSimGestellt),
-            Funkzeit: listeUnsechte.Count < 2
+            ImSimGestellt: anUns.Count(d => d.ImSimGestellt),
+            Funkzeit: anUns.Count < 2
                 ? TimeSpan.Zero
-                : listeUnsechte[^1].Zeit - listeUnsechte[0].Zeit);
+                : anUns[^1].Zeit - anUns[0].Zeit);
     }
 
     /// Die Funkzeit eines Fluges als lesbarer Text.

@@ -17,11 +17,11 @@ public static partial class NetzAuswertung
     /// <summary>Weitere relevante Stellen je zweistelligem ICAO-Präfix der Route.</summary>
     private static readonly Dictionary<string, string[]> Synonyme = new(StringComparer.Ordinal)
     {
-        [RatingGewichte.Tower] = [RatingGewichte.Director, RatingGewichte.InstructorTower,
-                                  RatingGewichte.SupervisorTower, RatingGewichte.AdministratorTower,
-                                  RatingGewichte.Senior1, RatingGewichte.Senior2,
-                                  RatingGewichte.Senior3, RatingGewichte.AdministratorSenior],
-        [RatingGewichte.Enroute] = [RatingGewichte.AdministratorEnroute, RatingGewichte.AdministratorSenior],
+        [FirPraefixe.Deutschland] = [FirPraefixe.Langen, FirPraefixe.Bremen,
+                                  FirPraefixe.Muenchen, FirPraefixe.Karlsruhe,
+                                  FirPraefixe.Berlin, FirPraefixe.Frankfurt,
+                                  FirPraefixe.Duesseldorf, FirPraefixe.Maastricht],
+        [FirPraefixe.Niederlande] = [FirPraefixe.Amsterdam, FirPraefixe.Maastricht],
     };
 
     [GeneratedRegex(@"EET/(?<firs>(?:[A-Z]{4}\d{4}\s*)+)")]
@@ -54,14 +54,14 @@ public static partial class NetzAuswertung
             // The station name is the callsign part before the first underscore, so "EDDF_TWR" is
             // compared as "EDDF".
             string name = l.Callsign.Split('_')[0].ToUpperInvariant();
-            bool tx = l.Typ is NetzLotsenTyp.Tower or NetzLotsenTyp.Ground;
+            bool turmOderBoden = l.Typ is NetzLotsenTyp.Tower or NetzLotsenTyp.Ground;
             // Without pilot data the flight counts as on the ground.
             bool amBoden = pilot?.AmBoden ?? true;
             // Departure is checked before destination, so when von equals nach the departure rank
             // wins.
             if (name == von) return amBoden ? 0 : 3;
             if (name == nach) return amBoden ? 3 : 1;
-            if (tx && (eigeneFirs.Contains(name)
+            if (turmOderBoden && (eigeneFirs.Contains(name)
                        || routenFirs.Contains(name)
                        || (name.Length == 4 && routenPrefixe.Contains(name[..2]))))
                 return 2;
@@ -85,9 +85,9 @@ public static partial class NetzAuswertung
     /// <summary>
     /// Normalform einer Frequenz: Ganzzahlteil plus genau drei Nachkommastellen, mit '0' aufgefüllt.
     /// </summary>
-    private static string Falschanruf(string callsign)
+    private static string Normalform(string frequenz)
     {
-        string[] teile = callsign.Trim().Split('.');
+        string[] teile = frequenz.Trim().Split('.');
         // Examples: "121.8" gives "121800", "121.8625" gives "121862", and "121" gives "121000".
         // Extra decimals are cut off, not rounded.
         return teile[0] + (teile.Length > 1 ? teile[1] : string.Empty).PadRight(3, '0')[..3];
@@ -95,15 +95,15 @@ public static partial class NetzAuswertung
 
     /// <summary>Gleich lang, gleiche erste zwei Zeichen, und genau eine Stelle anders
     /// oder zwei benachbarte Stellen vertauscht?</summary>
-    private static bool EinzigeinPhonemFalsch(string gehoert, string online)
+    private static bool EineZifferAnders(string gehoert, string online)
     {
         // The length check runs first, so the [..2] slice on online is only reached when both
         // strings have the same length.
         if (gehoert.Length != online.Length || gehoert[..2] != online[..2]) return false;
-        List<int> t = [.. Enumerable.Range(0, gehoert.Length).Where(i => gehoert[i] != online[i])];
+        List<int> anders = [.. Enumerable.Range(0, gehoert.Length).Where(i => gehoert[i] != online[i])];
         // "121800" against "121900" differs in one place. "121850" against "121580" is two
         // neighbouring digits swapped. Both count as a match.
-        return t.Count == 1 || (t.Count == 2 && t[1] == t[0] + 1 && gehoert[t[0]] == online[t[1]] && gehoert[t[1]] == online[t[0]]);
+        return anders.Count == 1 || (anders.Count == 2 && anders[1] == anders[0] + 1 && gehoert[anders[0]] == online[anders[1]] && gehoert[anders[1]] == online[anders[0]]);
     }
 
     /// <summary>
@@ -113,12 +113,12 @@ public static partial class NetzAuswertung
     public static string Abgleichen(string gehoert, IEnumerable<NetzLotse> online)
     {
         var frequenzen = online.Select(l => l.Frequenz).Distinct().ToList();
-        string roh = Falschanruf(gehoert);
+        string normal = Normalform(gehoert);
         // Normal forms shorter than four characters are returned unchanged. An exact match with
         // any online frequency also keeps the heard value.
-        if (roh.Length < 4 || frequenzen.Any(r => Falschanruf(r) == roh)) return gehoert;
+        if (normal.Length < 4 || frequenzen.Any(r => Normalform(r) == normal)) return gehoert;
 
-        var treffer = frequenzen.Where(r => EinzigeinPhonemFalsch(roh, Falschanruf(r))).ToList();
+        var treffer = frequenzen.Where(r => EineZifferAnders(normal, Normalform(r))).ToList();
         // When zero or several candidates fit, the heard value stays, so an ambiguous correction
         // is never made.
         return treffer.Count == 1 ? treffer[0] : gehoert;

@@ -87,13 +87,13 @@ public static partial class NetzLeser
         using var dok = JsonDocument.Parse(json);
         // A missing "clients" object gives a default element, and then every list below comes out
         // empty.
-        var daten = Anzeige(dok.RootElement, "clients");
+        var daten = Unterelement(dok.RootElement, "clients");
 
         var piloten = new List<NetzPilot>();
         foreach (var p in Elemente(daten, "pilots"))
         {
-            var position = Anzeige(p, "lastTrack");
-            var plan = Anzeige(p, "flightPlan");
+            var position = Unterelement(p, "lastTrack");
+            var plan = Unterelement(p, "flightPlan");
             piloten.Add(new NetzPilot(
                 Text(p, "callsign"), Kommazahl(position, "latitude"), Kommazahl(position, "longitude"),
                 Zahl(position, "groundspeed"), Zahl(position, "altitude"),
@@ -108,8 +108,8 @@ public static partial class NetzLeser
         foreach (var lotse in Elemente(daten, "atcs"))
         {
             var rufzeichen = Text(lotse, "callsign");
-            var sitzung = Anzeige(lotse, "atcSession");
-            var position = Anzeige(lotse, "lastTrack");
+            var sitzung = Unterelement(lotse, "atcSession");
+            var position = Unterelement(lotse, "lastTrack");
             if (sitzung.ValueKind == JsonValueKind.Object && sitzung.TryGetProperty("frequency", out var mhz)
                 && mhz.ValueKind == JsonValueKind.Number && rufzeichen.Length > 0)
             {
@@ -119,7 +119,7 @@ public static partial class NetzLeser
                     position.ValueKind == JsonValueKind.Object ? Kommazahl(position, "longitude") : null));
             }
 
-            var segment = Anzeige(lotse, "atis");
+            var segment = Unterelement(lotse, "atis");
             if (segment.ValueKind == JsonValueKind.Object && rufzeichen.Length >= 4)
             {
                 var text = string.Join(' ', Elemente(segment, "lines").Select(e => e.GetString() ?? string.Empty));
@@ -190,7 +190,7 @@ public static partial class NetzLeser
     /// A missing field or a non-object container gives a default element, which the other helpers
     /// treat as absent.
     /// </summary>
-    private static JsonElement Anzeige(JsonElement kern, string feld)
+    private static JsonElement Unterelement(JsonElement kern, string feld)
         => kern.ValueKind == JsonValueKind.Object && kern.TryGetProperty(feld, out var e)
             ? e : default;
 

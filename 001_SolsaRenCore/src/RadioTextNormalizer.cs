@@ -198,10 +198,9 @@ public static class RadioTextNormalizer
     private static IEnumerable<string> Split(string text)
     {
         StringBuilder current = new();
-        string working = text;
-        for (int i = 0; i < working.Length; i++)
+        for (int i = 0; i < text.Length; i++)
         {
-            char c = working[i];
+            char c = text[i];
             // Letters and digits are lowercased. Every other character ends the current part,
             // except a dot that directly follows a digit.
             if (char.IsLetterOrDigit(c))

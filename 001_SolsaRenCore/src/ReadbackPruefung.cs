@@ -35,35 +35,35 @@ public static partial class ReadbackPruefung
                           .Select(Anforderung)
                           .OfType<ReadbackPhrase>()
                           .DistinctBy(a => string.Join(' ', a.Tokens))
-                          .Select(a => Prüfe(a, kanonisch))
+                          .Select(a => PruefePunkt(a, kanonisch))
                           .ToList();
-        var flaechePunkt = Flugflaeche(flug, kanonisch);
+        var rufzeichenPunkt = Rufzeichen(flug, kanonisch);
 
-        // Nichts Gefordertes zurückgemeldet und keine richtige Flugfläche: nichts zu prüfen.
-        if (!(punkte.Any(p => p.Status != PruefStatus.Fehlt) || flaechePunkt?.Status == PruefStatus.Richtig) ||
-            punkte.Count == 0 && flaechePunkt is null)
+        // Nichts Gefordertes zurückgemeldet und kein richtiges Rufzeichen: nichts zu prüfen.
+        if (!(punkte.Any(p => p.Status != PruefStatus.Fehlt) || rufzeichenPunkt?.Status == PruefStatus.Richtig) ||
+            punkte.Count == 0 && rufzeichenPunkt is null)
             return null;
-        // The flight-level point always goes last, after all the instruction points.
-        if (flaechePunkt is not null)
-            punkte.Add(flaechePunkt);
+        // The callsign point always goes last, after all the instruction points.
+        if (rufzeichenPunkt is not null)
+            punkte.Add(rufzeichenPunkt);
         return new ReadbackErgebnis(punkte, gesprochen.Trim());
     }
 
     /// <summary>Die Anforderung, die der Pilot zurückmelden muss — <c>null</c> für alles andere und für leere Angaben.</summary>
     private static ReadbackPhrase? Anforderung(AtcInstruction instr) => instr switch
     {
-        ClimbInstruction c       => Flaeche(c.Level, c.IsFlightLevel),
-        DescendInstruction d     => Flaeche(d.Level, d.IsFlightLevel),
-        MaintainAltitudeInstruction m => Flaeche(m.Level, m.IsFlightLevel),
+        ClimbInstruction c       => Hoehe(c.Level, c.IsFlightLevel),
+        DescendInstruction d     => Hoehe(d.Level, d.IsFlightLevel),
+        MaintainAltitudeInstruction m => Hoehe(m.Level, m.IsFlightLevel),
         HeadingInstruction h     => new ReadbackPhrase(Phrases.PatternStrings.aw(), [Phrases.PatternStrings.aw(), .. Bewertung.Kanonisch(h.Heading)], Phrases.PatternStrings.pF() + h.Heading),
         SpeedInstruction s       => new ReadbackPhrase(Phrases.PatternStrings.ax(), Bewertung.Kanonisch(s.Knots), s.Knots + Phrases.PatternStrings.pf()),
         SquawkInstruction s      => new ReadbackPhrase(Phrases.PatternStrings.aX(), Bewertung.Kanonisch(s.Code), Phrases.PatternStrings.ai() + s.Code),
         QnhInstruction q          => new ReadbackPhrase(Phrases.PatternStrings.u(), Bewertung.Kanonisch(q.Value), q.IsInchesOfMercury ? Phrases.PatternStrings.pg() + q.Value : Phrases.PatternStrings.pG() + q.Value),
         FrequencyChangeInstruction { Frequency.Length: > 0 } f => new ReadbackPhrase(Phrases.PatternStrings.oc(), Bewertung.Kanonisch(f.Frequency), f.Frequency),
-        TakeoffClearanceInstruction { Runway.Length: > 0 } t  => Pflicht(t.Runway),
-        LandingClearanceInstruction { Runway.Length: > 0 } l  => Pflicht(l.Runway),
-        LineUpAndWaitInstruction { Runway.Length: > 0 } l     => Pflicht(l.Runway),
-        CrossRunwayInstruction { Runway.Length: > 0 } c       => Pflicht(c.Runway),
+        TakeoffClearanceInstruction { Runway.Length: > 0 } t  => Piste(t.Runway),
+        LandingClearanceInstruction { Runway.Length: > 0 } l  => Piste(l.Runway),
+        LineUpAndWaitInstruction { Runway.Length: > 0 } l     => Piste(l.Runway),
+        CrossRunwayInstruction { Runway.Length: > 0 } c       => Piste(c.Runway),
         DirectToInstruction { Waypoint.Length: > 0 } d          => new ReadbackPhrase(Phrases.PatternStrings.pH(), Bewertung.Kanonisch(d.Waypoint), Phrases.PatternStrings.ph() + d.Waypoint),
         _                               => null
     };
@@ -72,7 +72,7 @@ public static partial class ReadbackPruefung
     /// Das eigene Rufzeichen am Ende des Readbacks, in seiner gesprochenen Form: richtig, wenn es im Satz steht,
     /// sonst fehlt es — <c>null</c> ohne Rufzeichen im Flugkontext.
     /// </summary>
-    private static PruefPunkt? Flugflaeche(FlightContext flug, IReadOnlyList<string> kanonisch)
+    private static PruefPunkt? Rufzeichen(FlightContext flug, IReadOnlyList<string> kanonisch)
     {
         var gesprochen = string.IsNullOrWhiteSpace(flug.SpokenCallsign) ? CallsignResolver.ToSpoken(flug.Callsign) : flug.SpokenCallsign;
         var tokens = Bewertung.Kanonisch(gesprochen);
@@ -83,18 +83,18 @@ public static partial class ReadbackPruefung
     }
 
     /// <summary>Eine Höhe im Readback: als Flugfläche oder als Höhe in Fuß.</summary>
-    private static ReadbackPhrase Flaeche(string level, bool isFlightLevel) =>
+    private static ReadbackPhrase Hoehe(string level, bool isFlightLevel) =>
         isFlightLevel
             ? new ReadbackPhrase(Phrases.PatternStrings.aW(), [Phrases.PatternStrings.pI(), Phrases.PatternStrings.aW(), .. Bewertung.Kanonisch(level)], Phrases.PatternStrings.de() + level)
             : new ReadbackPhrase(Phrases.PatternStrings.oA(), Bewertung.Kanonisch(level), level + Phrases.PatternStrings.pi());
 
     /// <summary>Eine Bahnangabe im Readback.</summary>
-    private static ReadbackPhrase Pflicht(string bahn) =>
+    private static ReadbackPhrase Piste(string bahn) =>
         new ReadbackPhrase(Phrases.PatternStrings.T(), [Phrases.PatternStrings.T(), .. Bewertung.Kanonisch(bahn)], Phrases.PatternStrings.V() + bahn);
 
     /// <summary>Prüft eine Anforderung: richtig, wenn ihre Wortfolge im Satz steht; falsch, wenn zum selben Stichwort
     /// ein anderer Wert genannt wurde; sonst fehlt sie.</summary>
-    private static PruefPunkt Prüfe(ReadbackPhrase anforderung, IReadOnlyList<string> kanonisch)
+    private static PruefPunkt PruefePunkt(ReadbackPhrase anforderung, IReadOnlyList<string> kanonisch)
     {
         // The empty-token guard matters because Erscheint treats an empty sequence as found at
         // position zero, which would mark the item correct.
@@ -103,9 +103,9 @@ public static partial class ReadbackPruefung
 
         // The lookup is keyed by the requirement's kind (Expected), not its value. Any number said
         // after the matching keyword counts as a wrong readback.
-        var gefehlt = Ziffern(anforderung.Expected, kanonisch);
-        return gefehlt is not null
-            ? new PruefPunkt(anforderung.Display, gefehlt, PruefStatus.Falsch)
+        var genannt = GenannterWert(anforderung.Expected, kanonisch);
+        return genannt is not null
+            ? new PruefPunkt(anforderung.Display, genannt, PruefStatus.Falsch)
             : new PruefPunkt(anforderung.Display, null, PruefStatus.Fehlt);
     }
 
@@ -128,7 +128,7 @@ public static partial class ReadbackPruefung
     }
 
     /// <summary>Der Wert, den der Pilot zur Art der Anforderung tatsächlich genannt hat — <c>null</c>, wenn keiner.</summary>
-    private static string? Ziffern(string art, IReadOnlyList<string> kanonisch)
+    private static string? GenannterWert(string art, IReadOnlyList<string> kanonisch)
     {
         // Returns the first token that sits abstand places after the word and is all digits. Later
         // occurrences are ignored.

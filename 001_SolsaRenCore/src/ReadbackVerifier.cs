@@ -12,13 +12,13 @@ public sealed record PruefPunkt(string Soll, string? Gesagt, PruefStatus Status)
 public sealed record ReadbackErgebnis(IReadOnlyList<PruefPunkt> Punkte, string Gehoert)
 {
     /// <summary>Wahr, wenn alle Prüfungen richtig sind.</summary>
-    public bool IstKorrekt => Punkte.Count > 0 && Punkte.All((PruefPunkt punkt) => punkt.Status == PruefStatus.Richtig);
+    public bool IstKorrekt => Punkte.Count > 0 && Punkte.All(punkt => punkt.Status == PruefStatus.Richtig);
 
     /// <summary>Wahr, wenn eine zugeordnete Aussage falsch ist.</summary>
-    public bool HatFalschenWert => Punkte.Any((PruefPunkt punkt) => punkt.Status == PruefStatus.Falsch);
+    public bool HatFalschenWert => Punkte.Any(punkt => punkt.Status == PruefStatus.Falsch);
 
     /// <summary>Anteil der richtigen Prüfungen in Prozent.</summary>
-    public int Prozent => (Punkte.Count == 0) ? 0 : (int)Math.Round(100.0 * (double)Punkte.Count((PruefPunkt punkt) => punkt.Status == PruefStatus.Richtig) / (double)Punkte.Count);
+    public int Prozent => (Punkte.Count == 0) ? 0 : (int)Math.Round(100.0 * Punkte.Count(punkt => punkt.Status == PruefStatus.Richtig) / Punkte.Count);
 
     /// <summary>
     /// Bildet eine für die UI nutzbare Ergebnismeldung.
@@ -34,7 +34,7 @@ public sealed record ReadbackErgebnis(IReadOnlyList<PruefPunkt> Punkte, string G
 
         // A wrong value outranks missing items. Only the first wrong item is reported, showing
         // what was said against what was expected.
-        PruefPunkt? ersterFehler = Punkte.FirstOrDefault((PruefPunkt punkt) => punkt.Status == PruefStatus.Falsch);
+        PruefPunkt? ersterFehler = Punkte.FirstOrDefault(punkt => punkt.Status == PruefStatus.Falsch);
         if (ersterFehler != null)
         {
             // The two texts are the variants for the two languages that Texts.Pick chooses
@@ -44,7 +44,7 @@ public sealed record ReadbackErgebnis(IReadOnlyList<PruefPunkt> Punkte, string G
 
         // This point is reached only when nothing is wrong, so every non-correct item here is
         // missing. With no items at all, the message has an empty list.
-        string text = string.Join(Phrases.PatternStrings.dA(), Punkte.Where((PruefPunkt punkt) => punkt.Status == PruefStatus.Fehlt).Select((PruefPunkt punkt) => punkt.Soll));
+        string text = string.Join(Phrases.PatternStrings.dA(), Punkte.Where(punkt => punkt.Status == PruefStatus.Fehlt).Select(punkt => punkt.Soll));
         return Texts.Pick(sprache, Phrases.PatternStrings.pB() + text, Phrases.PatternStrings.pb() + text);
     }
 }

@@ -14,15 +14,15 @@ public sealed record SimWerte(string? Squawk, int? ComStandby, double? QnhHektop
     public bool IstLeer => Squawk is null && ComStandby is null && QnhHektopascal is null;
 
     /// <summary>Die Sollwerte in der Reihenfolge Squawk, Frequenz und QNH nebeneinander, wie sie angezeigt werden.</summary>
-    public string Anzeige => string.Join(Struinge.Zweierabstand, Teile());
+    public string Anzeige => string.Join(Zeichenfolgen.Zweierabstand, Teile());
 
     private IEnumerable<string> Teile()
     {
-        if (Squawk is not null) yield return Struinge.SquawkAnzeige + Squawk;
-        if (ComStandby is { } khz) yield return Struinge.ErbeteneFrequenz + FrequenzText(khz);
+        if (Squawk is not null) yield return Zeichenfolgen.SquawkAnzeige + Squawk;
+        if (ComStandby is { } khz) yield return Zeichenfolgen.ComStandbyAnzeige + FrequenzText(khz);
         // The QNH is shown rounded to whole hectopascals.
         if (QnhHektopascal is { } hektopascal)
-            yield return Struinge.QnhAnzeige + Math.Round(hektopascal).ToString(CultureInfo.InvariantCulture);
+            yield return Zeichenfolgen.QnhAnzeige + Math.Round(hektopascal).ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>Was der Funkspruch vorgibt: je die letzte brauchbare Anweisung zu Squawk, Frequenz und QNH;
@@ -62,7 +62,7 @@ public sealed record SimWerte(string? Squawk, int? ComStandby, double? QnhHektop
     }
 
     /// <summary>Die Frequenz in Megahertz fuer die Anzeige.</summary>
-    public static string FrequenzText(int khz) => (khz / 1000m).ToString(Struinge.FrequenzFormat, CultureInfo.InvariantCulture);
+    public static string FrequenzText(int khz) => (khz / 1000m).ToString(Zeichenfolgen.FrequenzFormat, CultureInfo.InvariantCulture);
 
     /// <summary>Liest einen QNH-Wert in Hektopascal oder inHg; <c>null</c>, wenn er nicht lesbar oder unplausibel ist.</summary>
     public static double? Hektopascal(string wert, bool inHg)

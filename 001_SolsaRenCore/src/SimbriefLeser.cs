@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Text.Json;
-using App.TextMatching;
 
 namespace SolsaRen.Core;
 
@@ -17,19 +16,17 @@ public static class SimbriefLeser
         // JsonException; the document is only disposed once it exists.
         JsonDocument document;
         try { document = JsonDocument.Parse(json); }
-        catch (JsonException) { throw new SimbriefFehler(Struinge.OfpKeinGueltigesJson); }
+        catch (JsonException) { throw new SimbriefFehler(Zeichenfolgen.OfpKeinGueltigesJson); }
 
         using (document)
         {
             JsonElement wurzel = document.RootElement;
             // A missing fetch block or status yields an empty string, which counts as no error.
             string fehler = Text(Element(wurzel, "fetch"), "status");
-            // Any non-empty status other than the success text aborts. The slice below cuts
-            // exactly six characters after the prefix, so the prefix constant and that length must
-            // stay in step.
-            if (fehler.Length > 0 && !fehler.Equals(Struinge.Erfolg, StringComparison.OrdinalIgnoreCase))
-                throw new SimbriefFehler(fehler.StartsWith(Struinge.FehlerPraefix, StringComparison.OrdinalIgnoreCase)
-                    ? fehler[6..].Trim()
+            // Any non-empty status other than the success text aborts; the error prefix is cut off.
+            if (fehler.Length > 0 && !fehler.Equals(Zeichenfolgen.Erfolg, StringComparison.OrdinalIgnoreCase))
+                throw new SimbriefFehler(fehler.StartsWith(Zeichenfolgen.FehlerPraefix, StringComparison.OrdinalIgnoreCase)
+                    ? fehler[Zeichenfolgen.FehlerPraefix.Length..].Trim()
                     : fehler);
 
             JsonElement allgemein = Element(wurzel, "general");
@@ -38,19 +35,19 @@ public static class SimbriefLeser
 
             // The ATC callsign is preferred. Airline code plus flight number is only a fallback,
             // e.g. "DLH" and "400" give "DLH400".
-            string nummer = Text(Element(wurzel, "atc"), "callsign");
-            if (nummer.Length == 0)
-                nummer = Text(allgemein, "icao_airline") + Text(allgemein, "flight_number");
+            string rufzeichen = Text(Element(wurzel, "atc"), "callsign");
+            if (rufzeichen.Length == 0)
+                rufzeichen = Text(allgemein, "icao_airline") + Text(allgemein, "flight_number");
 
             string start = Text(abflug, "icao_code").ToUpperInvariant();
             string zielort = Text(ziel, "icao_code").ToUpperInvariant();
             // The plan is rejected only when all three are empty, so a plan with just a callsign
             // still passes.
-            if (start.Length == 0 && zielort.Length == 0 && nummer.Length == 0)
-                throw new SimbriefFehler(Struinge.OfpHatKeinenFlug);
+            if (start.Length == 0 && zielort.Length == 0 && rufzeichen.Length == 0)
+                throw new SimbriefFehler(Zeichenfolgen.OfpHatKeinenFlug);
 
             return new SimbriefPlan(
-                nummer.ToUpperInvariant(),
+                rufzeichen.ToUpperInvariant(),
                 start, Ortsname(Text(abflug, "name")),
                 zielort, Ortsname(Text(ziel, "name")),
                 Text(Element(wurzel, "aircraft"), "icao_code").ToUpperInvariant(),
@@ -84,18 +81,18 @@ public static class SimbriefLeser
         {
             // The procedure name, which the fix carries as its airway, is added before the fix's own
             // ident, so it appears ahead of the waypoints it covers.
-            if (Text(einer, "is_sid_star") == Struinge.SichOeffnen)
+            if (Text(einer, "is_sid_star") == Zeichenfolgen.IstVerfahren)
             {
-                string? verfahren = Ausweisung(Text(einer, "via_airway"));
+                string? verfahren = Verfahrensname(Text(einer, "via_airway"));
                 if (verfahren is not null) hinzu(verfahren);
             }
 
-            string in_ = Text(einer, "ident").ToUpperInvariant();
+            string ident = Text(einer, "ident").ToUpperInvariant();
             // Only waypoint-type idents of exactly five uppercase ASCII letters count; shorter or
             // mixed idents are skipped.
-            if (Text(einer, "type").ToLowerInvariant() == Struinge.WegpunktType && in_.Length == 5
-                && in_.All(char.IsAsciiLetterUpper))
-                hinzu(in_);
+            if (Text(einer, "type").ToLowerInvariant() == Zeichenfolgen.WegpunktType && ident.Length == 5
+                && ident.All(char.IsAsciiLetterUpper))
+                hinzu(ident);
         }
 
         // Longer lists keep the first six and last six, e.g. 20 points give points 1–6 and 15–20.
@@ -105,16 +102,16 @@ public static class SimbriefLeser
     }
 
     /// <summary>Trennt die Buchstaben eines Verfahrensnamens von seiner Nummer; <c>null</c>, wenn der Name nicht so gebaut ist.</summary>
-    private static string? Ausweisung(string ident)
+    private static string? Verfahrensname(string ident)
     {
         string kennung = ident.Trim().ToUpperInvariant();
         // Leading uppercase letters. For example, "ABCDE1A" splits into "ABCDE" and "1A".
-        string kueren = new(kennung.TakeWhile(char.IsAsciiLetterUpper).ToArray());
-        string rest = kennung[kueren.Length..];
+        string buchstaben = new(kennung.TakeWhile(char.IsAsciiLetterUpper).ToArray());
+        string rest = kennung[buchstaben.Length..];
         // This needs at least three letters followed by one to three characters starting with a
         // digit. "ABC" alone or "ABC1234" returns null.
-        return kueren.Length >= 3 && rest.Length > 0 && rest.Length <= 3 && char.IsAsciiDigit(rest[0])
-            ? kueren + Struinge.Zwischenraum + rest : null;
+        return buchstaben.Length >= 3 && rest.Length > 0 && rest.Length <= 3 && char.IsAsciiDigit(rest[0])
+            ? buchstaben + Zeichenfolgen.Zwischenraum + rest : null;
     }
 
     /// <summary>Wort fuer Wort — Simbrief schreibt Ortsnamen in vollem Grossbuchstaben.</summary>

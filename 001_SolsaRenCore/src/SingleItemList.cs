@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace App.TextMatching;
+namespace SolsaRen.Core;
 
 /// <summary>Eine unveränderliche Liste aus genau einem Element.</summary>
 public sealed class SingleItemList<T>(T item) : IReadOnlyList<T>

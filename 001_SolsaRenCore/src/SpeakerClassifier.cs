@@ -7,10 +7,10 @@ namespace SolsaRen.Core;
 /// Treffer gilt ein an uns gerichteter Spruch als vom Lotsen, alles andere bleibt unbekannt.</remarks>
 public static class SpeakerClassifier
 {
-    private static readonly Regex ControllerPattern = new(Struinge.AnweisungMuster,
+    private static readonly Regex ControllerPattern = new(Zeichenfolgen.AnweisungMuster,
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-    private static readonly Regex PilotPattern = new(Struinge.QuittungMuster,
+    private static readonly Regex PilotPattern = new(Zeichenfolgen.QuittungMuster,
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public static Speaker Classify(ParsedTransmission transmission)

@@ -11,15 +11,15 @@ public static class TranscriptHygiene
     /// captions — exact matches only, once surrounding punctuation is trimmed.</summary>
     private static readonly HashSet<string> KnownHallucinations = new(StringComparer.OrdinalIgnoreCase)
     {
-        Struinge.Haelfhoerer,
-        Struinge.GeraeuschYouTube,
-        Struinge.Aknordafrika,
-        Struinge.KeineElementler,
-        Struinge.Awagholkst,
-        Struinge.KeineDeutung,
+        Zeichenfolgen.FloskelZuschauen,
+        Zeichenfolgen.FloskelAbonnieren,
+        Zeichenfolgen.FloskelAmara,
+        Zeichenfolgen.FloskelAmaraDeutsch,
+        Zeichenfolgen.FloskelZdf,
+        Zeichenfolgen.FloskelZuschauenDeutsch,
     };
 
-    private const char NoSubtitleMarker = '\u024F';
+    private const char LastLatinLetter = '\u024F';
 
     public static bool IsLikelyHallucination(string? text)
     {
@@ -30,10 +30,10 @@ public static class TranscriptHygiene
 
         // The lookup is an exact, case-insensitive match after edge punctuation is trimmed; text
         // merely containing an entry does not match.
-        if (KnownHallucinations.Contains(Unmarkiert(trimmed)))
+        if (KnownHallucinations.Contains(TrimPunctuation(trimmed)))
             return true;
 
-        if (MischtUntitel(trimmed))
+        if (HasForeignScript(trimmed))
             return true;
 
         return Loops(trimmed);
@@ -44,14 +44,14 @@ public static class TranscriptHygiene
     /// needs them, so three of them point to captions the decoder picked
     /// up in training.
     /// </summary>
-    private static bool MischtUntitel(string text)
+    private static bool HasForeignScript(string text)
     {
         int foreign = 0;
         foreach (char character in text)
         {
             // A code above U+024F is past Latin Extended-B, so umlauts and accents stay clear.
             // The scan stops as soon as the third such letter is found.
-            if (char.IsLetter(character) && character > NoSubtitleMarker && ++foreign >= 3)
+            if (char.IsLetter(character) && character > LastLatinLetter && ++foreign >= 3)
                 return true;
         }
 
@@ -108,6 +108,6 @@ public static class TranscriptHygiene
     /// <summary>
     /// Only leading and trailing characters are removed; inner punctuation stays.
     /// </summary>
-    private static string Unmarkiert(string text) =>
+    private static string TrimPunctuation(string text) =>
         text.Trim(' ', '.', ',', '!', '?', ';', ':', '-', '"', '\'');
 }

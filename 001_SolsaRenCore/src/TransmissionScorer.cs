@@ -10,7 +10,7 @@ public static class TransmissionScorer
     /// Each plausible instruction adds 1.0, each implausible one costs 1.5, and the callsign match
     /// adds half its score.
     /// </summary>
-    private const double OBONUS = 1.0, OPEN = 1.5, OFIT = 0.50;
+    private const double PlausibleBonus = 1.0, ImplausiblePenalty = 1.5, CallsignWeight = 0.50;
     /// <summary>Score transcript</summary>
     public static TransmissionScore Score(ParsedTransmission transmission)
     {
@@ -19,6 +19,6 @@ public static class TransmissionScorer
             if (InstructionPlausibility.IsPlausible(i)) good++; else bad++;
         // With 3 plausible, 1 implausible and a callsign score of 0.8, the total is 3 - 1.5 + 0.4
         // = 1.9.
-        return new TransmissionScore(good * OBONUS - bad * OPEN + transmission.CallsignScore * OFIT, good, bad);
+        return new TransmissionScore(good * PlausibleBonus - bad * ImplausiblePenalty + transmission.CallsignScore * CallsignWeight, good, bad);
     }
 }

@@ -5,7 +5,7 @@ namespace SolsaRen.Core;
 /// <summary>Wraps PCM samples in a WAV container.</summary>
 public static class WavEncoder
 {
-    private const int DMS = 44;
+    private const int HeaderSize = 44;
 
     /// <summary>Encodes 16-bit PCM audio.</summary>
     public static byte[] Encode(ReadOnlySpan<byte> pcm16, int sampleRate = 16000, short channels = 1)
@@ -13,7 +13,7 @@ public static class WavEncoder
         const short bits = 16;
         // The block is bytes per frame: 2 for mono 16-bit.
         var block = (short)(channels * bits / 8);
-        var wav = new byte[DMS + pcm16.Length];
+        var wav = new byte[HeaderSize + pcm16.Length];
         var span = wav.AsSpan();
         "RIFF"u8.CopyTo(span);
         // The RIFF size excludes the first 8 bytes. It is the 36 header bytes after them plus the
@@ -31,7 +31,7 @@ public static class WavEncoder
         BinaryPrimitives.WriteInt16LittleEndian(span[34..], bits);
         "data"u8.CopyTo(span[36..]);
         BinaryPrimitives.WriteInt32LittleEndian(span[40..], pcm16.Length);
-        pcm16.CopyTo(span[DMS..]);
+        pcm16.CopyTo(span[HeaderSize..]);
         return wav;
     }
 

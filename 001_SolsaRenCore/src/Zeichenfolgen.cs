@@ -1,7 +1,7 @@
 namespace SolsaRen.Core;
 
 /// <summary>Feste Zeichenfolgen für Sprechererkennung, Erkennungsfilter, Simulatorwerte und SimBrief.</summary>
-public static class Struinge
+public static class Zeichenfolgen
 {
     /// <summary>Wörter, mit denen ein Lotse anweist.</summary>
     public const string AnweisungMuster =
@@ -11,16 +11,16 @@ public static class Struinge
     public const string QuittungMuster =
         @"\b(?:wilco|roger|request|requesting|ready|with you|unable|verstanden|bereit|erbitten)\b";
 
-    public const string Haelfhoerer = "Thank you for watching";
-    public const string GeraeuschYouTube = "Please subscribe to my channel";
-    public const string Aknordafrika = "Subtitles by the Amara.org community";
-    public const string KeineElementler = "Untertitel der Amara.org-Community";
-    public const string Awagholkst = "Untertitelung des ZDF, 2020";
-    public const string KeineDeutung = "Vielen Dank fürs Zuschauen";
+    public const string FloskelZuschauen = "Thank you for watching";
+    public const string FloskelAbonnieren = "Please subscribe to my channel";
+    public const string FloskelAmara = "Subtitles by the Amara.org community";
+    public const string FloskelAmaraDeutsch = "Untertitel der Amara.org-Community";
+    public const string FloskelZdf = "Untertitelung des ZDF, 2020";
+    public const string FloskelZuschauenDeutsch = "Vielen Dank fürs Zuschauen";
 
     public const string Zweierabstand = "  ";
     public const string SquawkAnzeige = "Squawk ";
-    public const string ErbeteneFrequenz = "COM1 STBY ";
+    public const string ComStandbyAnzeige = "COM1 STBY ";
     public const string QnhAnzeige = "QNH ";
     public const string FrequenzFormat = "0.000";
 
@@ -30,11 +30,11 @@ public static class Struinge
     /// <summary>Der Abrufstatus eines gelungenen Abrufs.</summary>
     public const string Erfolg = "Success";
 
-    /// <summary>Vor der Fehlermeldung im Abrufstatus; sechs Zeichen, die SimbriefLeser abschneidet.</summary>
+    /// <summary>Vor der Fehlermeldung im Abrufstatus; SimbriefLeser schneidet es ab.</summary>
     public const string FehlerPraefix = "Error:";
 
     /// <summary>Wert von is_sid_star für einen Punkt eines Verfahrens.</summary>
-    public const string SichOeffnen = "1";
+    public const string IstVerfahren = "1";
 
     /// <summary>Art eines Wegpunkts im Navigationslog.</summary>
     public const string WegpunktType = "wpt";
