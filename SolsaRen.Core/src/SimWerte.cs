@@ -9,7 +9,7 @@ namespace SolsaRen.Core;
 public sealed record SimWerte(string? Squawk, int? ComStandby, double? QnhHektopascal)
 {
     /// <summary>Hektopascal je Zoll Quecksilbersaeule (inHg).</summary>
-    private const double InHgProBar = 33.8638866667;
+    private const double HektopascalJeInHg = 33.8638866667;
 
     public bool IstLeer => Squawk is null && ComStandby is null && QnhHektopascal is null;
 
@@ -72,14 +72,14 @@ public sealed record SimWerte(string? Squawk, int? ComStandby, double? QnhHektop
             return null;
 
         // For example, 29.92 inHg times 33.8639 gives about 1013.2 hPa.
-        double hektopascal = inHg ? druck * InHgProBar : druck;
+        double hektopascal = inHg ? druck * HektopascalJeInHg : druck;
         // The 900–1080 hPa window also rejects unit mix-ups: 29.92 read as hectopascals fails.
         return hektopascal is >= 900d and <= 1080d ? hektopascal : null;
     }
 
     /// <summary>Hektopascal in inHg umgerechnet.</summary>
-    public static double InHg(double hektopascal) => hektopascal / InHgProBar;
+    public static double InHg(double hektopascal) => hektopascal / HektopascalJeInHg;
 
     /// <summary>Der Code als BCD-Zahl, vier Bit je Ziffer.</summary>
-    public static uint Bcd(string code) => code.Aggregate(0u, (dahin, ziffer) => (dahin << 4) | (uint)(ziffer - '0'));
+    public static uint Bcd(string code) => code.Aggregate(0u, (summe, ziffer) => (summe << 4) | (uint)(ziffer - '0'));
 }
