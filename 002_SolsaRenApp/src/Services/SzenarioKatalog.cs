@@ -90,12 +90,12 @@ public sealed class SzenarioKatalog
     /// <summary>Die Stunden, die mit dem Programm ausgeliefert werden - aus den eingebetteten Ressourcen.</summary>
     public static IEnumerable<(string Name, string Json)> Eingebaut()
     {
-        var anordnung = Assembly.GetExecutingAssembly();
-        foreach (var name in anordnung.GetManifestResourceNames()
+        var assembly = Assembly.GetExecutingAssembly();
+        foreach (var name in assembly.GetManifestResourceNames()
                      .Where(n => n.Contains(".Academy.", StringComparison.Ordinal)
                               && n.EndsWith(".json", StringComparison.OrdinalIgnoreCase)))
         {
-            using var strom = anordnung.GetManifestResourceStream(name)!;
+            using var strom = assembly.GetManifestResourceStream(name)!;
             using var leser = new StreamReader(strom);
             yield return (name, leser.ReadToEnd());
         }

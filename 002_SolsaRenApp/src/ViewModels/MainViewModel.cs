@@ -71,7 +71,7 @@ public sealed class MainViewModel : ObservableObject
         DiscordRolleCommand = new RelayCommand(HoleDiscordRolle);
 
         InitialisiereFunk();
-        InitialisiereWow();
+        InitialisiereOverlayUndClip();
         InitialisiereNetz();
 
         // License changes can arrive from another thread, so they are marshalled; language changes
@@ -962,7 +962,7 @@ public sealed class MainViewModel : ObservableObject
     private void SpeichereTonquelle()
     {
         if (_ladenLaeuft) return;
-        _einstellungen.AudioModus = _geraetemodus ? "Geraet" : "Auto";
+        _einstellungen.AudioModus = _geraetemodus ? Einstellungen.ModusGeraet : Einstellungen.ModusAuto;
         _einstellungen.AudioGeraetId = _ausgewaehltesGeraet?.Id ?? string.Empty;
         _einstellungen.Speichern();
     }
@@ -1309,23 +1309,23 @@ public sealed class MainViewModel : ObservableObject
 
     public bool SimModusAus
     {
-        get => _einstellungen.SimModus == "Aus";
-        set => SetzeSimModus(value, "Aus");
+        get => _einstellungen.SimModus == Einstellungen.SimAus;
+        set => SetzeSimModus(value, Einstellungen.SimAus);
     }
 
     public bool SimModusKlick
     {
-        get => _einstellungen.SimModus == "Klick";
-        set => SetzeSimModus(value, "Klick");
+        get => _einstellungen.SimModus == Einstellungen.SimKlick;
+        set => SetzeSimModus(value, Einstellungen.SimKlick);
     }
 
     public bool SimModusAuto
     {
-        get => _einstellungen.SimModus == "Auto";
-        set => SetzeSimModus(value, "Auto");
+        get => _einstellungen.SimModus == Einstellungen.SimAuto;
+        set => SetzeSimModus(value, Einstellungen.SimAuto);
     }
 
-    public bool ZeigeSimKnopf => _einstellungen.SimModus != "Aus";
+    public bool ZeigeSimKnopf => _einstellungen.SimModus != Einstellungen.SimAus;
 
     public string SimStatus
     {
@@ -1361,7 +1361,7 @@ public sealed class MainViewModel : ObservableObject
     /// </summary>
     private void StelleAutomatisch(TransmissionViewModel spruch)
     {
-        if (_einstellungen.SimModus != "Auto" || !spruch.HatSimWerte || spruch.IsShaky)
+        if (_einstellungen.SimModus != Einstellungen.SimAuto || !spruch.HatSimWerte || spruch.IsShaky)
             return;
         Task.Run(async () =>
         {
@@ -1578,26 +1578,26 @@ public sealed class MainViewModel : ObservableObject
     {
         // An empty setting means no network chosen yet and is shown as "Aus"; it still allows the
         // automatic choice from the client name.
-        get => _einstellungen.NetzQuelle is "Aus" or "";
-        set => SetzeNetz(value, "Aus");
+        get => _einstellungen.NetzQuelle is Einstellungen.NetzKeins or "";
+        set => SetzeNetz(value, Einstellungen.NetzKeins);
     }
 
     public bool NetzVatsim
     {
-        get => _einstellungen.NetzQuelle == "VATSIM";
-        set => SetzeNetz(value, "VATSIM");
+        get => _einstellungen.NetzQuelle == Einstellungen.NetzVatsim;
+        set => SetzeNetz(value, Einstellungen.NetzVatsim);
     }
 
     public bool NetzIvao
     {
-        get => _einstellungen.NetzQuelle == "IVAO";
-        set => SetzeNetz(value, "IVAO");
+        get => _einstellungen.NetzQuelle == Einstellungen.NetzIvao;
+        set => SetzeNetz(value, Einstellungen.NetzIvao);
     }
 
     private Netz? GewaehltesNetz => _einstellungen.NetzQuelle switch
     {
-        "VATSIM" => Netz.Vatsim,
-        "IVAO" => Netz.Ivao,
+        Einstellungen.NetzVatsim => Netz.Vatsim,
+        Einstellungen.NetzIvao => Netz.Ivao,
         _ => null,
     };
 
@@ -1634,12 +1634,12 @@ public sealed class MainViewModel : ObservableObject
             string name = client.ProcessName.ToLowerInvariant();
             if (name.Contains("altitude") || name.Contains("pilot_core") || name.Contains("pilotui") || name.Contains("ivao"))
             {
-                SetzeNetz(true, "IVAO");
+                SetzeNetz(true, Einstellungen.NetzIvao);
                 return;
             }
             if (name.Contains("vpilot") || name.Contains("xpilot") || name.Contains("swift") || name.Contains("vatsim"))
             {
-                SetzeNetz(true, "VATSIM");
+                SetzeNetz(true, Einstellungen.NetzVatsim);
                 return;
             }
         }
@@ -1799,7 +1799,7 @@ public sealed class MainViewModel : ObservableObject
     public IRelayCommand OverlayKopierenCommand { get; private set; } = null!;
     public IAsyncRelayCommand FlugClipCommand { get; private set; } = null!;
 
-    private void InitialisiereWow()
+    private void InitialisiereOverlayUndClip()
     {
         OverlayKopierenCommand = new RelayCommand(KopiereOverlayAdresse);
         FlugClipCommand = new AsyncRelayCommand(ErstelleClipAsync, () => !_clipLaeuft);

@@ -22,7 +22,7 @@ public sealed partial class TransmissionViewModel : ObservableObject
     [ObservableProperty] private bool _simGestellt;
 
     // Erstruf: wird ein frisch zugefunkter, noch unbeantworteter Satz selbst geprüft, wächst
-    // ihm eine Zeile mit seinem eigenen Versprecher wie beim Erstruf angebaut (SimSprachA).
+    // ihm eine Zeile mit seinem eigenen Versprecher wie beim Erstruf angebaut.
     // Schon abgegebene Sätze behalten ihren Stempel von damals — Änderungen am Satz weiter hinten
     // schreiben sie nicht um.
     public bool HatErstruf => Erstruf.Length > 0;
@@ -113,7 +113,7 @@ public sealed partial class TransmissionViewModel : ObservableObject
 
     // Readback-Vorschlag: nur für an uns gerichtete, verstandene Sprüche.
     public string Readback => IsForUs && IsUnderstood ? _transmission.Parsed.BuildReadback(_context) : string.Empty;
-    // Readback-Prüfung (VHF §2.4): die Sprachkarte neben ihrer Verhaltenskarte — aber nur dort,
+    // Readback-Prüfung: die Sprachkarte neben ihrer Verhaltenskarte — aber nur dort,
     // wo auch geantwortet wurde.
     public ReadbackErgebnis? Pruefung { get; private set; }
     public bool HatPruefung => Pruefung is not null;
@@ -150,7 +150,7 @@ public sealed partial class TransmissionViewModel : ObservableObject
         .Select(instruction => instruction.Frequency)
         .LastOrDefault(frequency => frequency.Length > 0) ?? string.Empty;
 
-    // Wertekacheln unterm Gefechtsstreifen (VHF §2.3): der Wert des gerade Gesagten.
+    // Wertekacheln unterm Gefechtsstreifen: der Wert des gerade Gesagten.
     public IReadOnlyList<ReadoutValue> ValueTiles => ReadoutValues.From(_transmission.Parsed);
     /// <summary>
     /// ValueTiles is rebuilt on every access, so this check does the mapping again.
@@ -167,6 +167,6 @@ public sealed partial class TransmissionViewModel : ObservableObject
     public string ConfidenceCaption => $"{Texts.Current["Worterkennung"]} {ConfidencePercent} %";
 
     // Zeitverteilung im Tooltip: Funkdauer und Rechenzeit – die Gegenüberstellung zeigt,
-    // ob ASR oder KI den Takt bestimmt (Live-Modus Abschnitt 6).
+    // ob ASR oder KI den Takt bestimmt.
     public string Timing => $"{_transmission.AudioDuration.TotalSeconds:F1}{Texts.Current["Funk"]}, {_transmission.ProcessingTime.TotalSeconds:F1}{Texts.Current["Rechenzeit"]}";
 }
