@@ -108,7 +108,7 @@ public sealed class LicenseClient : IDisposable
             HttpEndpoints.V2.Bestenliste, volleMeldung,
             fehler => new BestenlistenAntwort(false, fehler),
             cancellationToken)
-            ?? new BestenlistenAntwort(false, Strings.EvalEinreichungsFehler);
+            ?? new BestenlistenAntwort(false, Strings.BestenlisteNichtGemeldet);
     }
 
     /// <summary>

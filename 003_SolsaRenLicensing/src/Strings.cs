@@ -4,5 +4,5 @@ namespace SolsaRen.Licensing;
 internal static class Strings
 {
     public const string FehlerUnbekannt = "Unknown error from the licence server.";
-    public const string EvalEinreichungsFehler = "The leaderboard entry could not be submitted.";
+    public const string BestenlisteNichtGemeldet = "The leaderboard entry could not be submitted.";
 }
