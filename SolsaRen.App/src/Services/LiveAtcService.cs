@@ -137,7 +137,7 @@ public sealed class LiveAtcService : IDisposable
 
         // A process id of zero means system audio rather than a single program; only then does a
         // device id select a whole output device.
-        _systemQuelle = processId == 0;
+        _systemQuelle = processId == AudioSourceProcess.SystemWideId;
         _geraetemodus = _systemQuelle && !string.IsNullOrEmpty(geraetId);
         _geraetId = geraetId;
         _stilleTicks = 0;
@@ -255,7 +255,7 @@ public sealed class LiveAtcService : IDisposable
 
         // Zero captures system output, optionally from one device; any other id captures only that
         // process's loopback audio.
-        _capture = processId == 0
+        _capture = processId == AudioSourceProcess.SystemWideId
             ? new SystemAudioCapture(_geraetId)
             : new ProcessLoopbackCapture(processId, true);
         _capture.DataAvailable += (_, e) =>

@@ -874,7 +874,7 @@ public sealed class MainViewModel : ObservableObject
                 var geraet = AusgewaehltesGeraet;
                 // Process id 0 is passed in device mode; the device id selects the capture
                 // endpoint instead.
-                await _service.StartAsync(0, modell, fortschritt, CancellationToken.None,
+                await _service.StartAsync(AudioSourceProcess.SystemWideId, modell, fortschritt, CancellationToken.None,
                     geraet?.Name ?? Texts.Current["TonquelleGeraet"], geraet?.Id, threads);
             }
             else
