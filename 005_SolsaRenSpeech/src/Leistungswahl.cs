@@ -1,7 +1,7 @@
 namespace SolsaRen.Speech
 {
     /// <summary>
-    /// Abbildung der Leistungsstufe auf konkrete Rechenressourcen: Threadzahl und Sprachmodell (spec §4).
+    /// Abbildung der Leistungsstufe auf konkrete Rechenressourcen: Threadzahl und Sprachmodell.
     /// Bewußt ohne Abhängigkeiten — bestimmt Entscheiden und Testen deterministisch.
     /// </summary>
     public static class Leistungswahl

@@ -5,7 +5,7 @@ namespace SolsaRen.Speech
 {
     /// <summary>
     /// NVIDIA NeMo <b>Parakeet</b> auf der <b>sherpa-onnx</b>-Laufzeitumgebung (offline transducer,
-    /// int8-ONNX) — spec §4.
+    /// int8-ONNX).
     /// </summary>
     public sealed class ParakeetRecognizer : ISpeechRecognizer
     {

@@ -6,7 +6,7 @@ namespace SolsaRen.Speech
 
     /// <summary>
     /// Ergebnis einer Transkription inklusive Wandelverhältnis (RTF = Audiolänge / Wandlungszeit).
-    /// Kann mehrere Abschnitte enthalten (spec §3.4).
+    /// Kann mehrere Abschnitte enthalten.
     /// </summary>
     public sealed record TranscriptionResult(
         IReadOnlyList<TranscribedSegment> Segments, TimeSpan AudioDuration, TimeSpan ProcessingTime)
@@ -25,7 +25,7 @@ namespace SolsaRen.Speech
         public string Text => string.Join(' ', Segments.Select(s => s.Text.Trim())).Replace("  ", " ").Trim();
         public float Confidence => Segments.Count == 0 ? 0f : Segments.Average(s => s.Confidence);
 
-        /// <summary>Höher als 1 = schneller als in Echtzeit (spec §3.4 PO3).</summary>
+        /// <summary>Höher als 1 = schneller als in Echtzeit.</summary>
         public double RealTimeFactor => ProcessingTime.TotalSeconds <= 0
             ? 0
             : AudioDuration.TotalSeconds / ProcessingTime.TotalSeconds;

@@ -24,7 +24,7 @@ public sealed class WhisperRecognizer : ISpeechRecognizer, IDisposable
     readonly string name;
     readonly object sync = new();
     readonly Dictionary<string, WhisperProcessor> processors = new();
-    bool bestOf;
+    bool beamSearch;
     bool kurzerKontext;
 
     /// <param name="modelPath">Pfad zu einem GGML-Modell (ggml-*.bin)</param>
@@ -49,8 +49,8 @@ public sealed class WhisperRecognizer : ISpeechRecognizer, IDisposable
     /// <summary>true = transkribiert mit Beam-Search-Dekodierung (bessere Qualität, langsamer).</summary>
     public bool PreferBeamSearch
     {
-        get => bestOf;
-        set => bestOf = value;
+        get => beamSearch;
+        set => beamSearch = value;
     }
 
     /// <summary>
@@ -83,7 +83,7 @@ public sealed class WhisperRecognizer : ISpeechRecognizer, IDisposable
     /// </remarks>
     public Task<TranscriptionResult> TranscribeAsync(float[] samples, string prompt = "", CancellationToken cancellationToken = default)
     {
-        return TranscribeModeAsync(bestOf ? Modi[1] : Modi[0], samples, prompt, cancellationToken);
+        return TranscribeModeAsync(beamSearch ? Modi[1] : Modi[0], samples, prompt, cancellationToken);
     }
 
     /// <inheritdoc />
